@@ -132,10 +132,10 @@ namespace CadMath2D
         /// <returns>2角の二等分線(点は交点)</returns>
         public static CadPoint[] GetMidLine(CadPoint p11, CadPoint p12, CadPoint p21, CadPoint p22)
         {
-            // A real crossing takes the bisector branch below. The OTHER flag instead makes a
+            // A real crossing takes the bisector branch below. The None flag (parallel lines) instead makes a
             // midline from the averaged endpoints.
             CrossPoint cp = GetCrossPoint(p11, p12, p21, p22);
-            if (cp.Flag == CROSSPOINT_TYPE.OTHER)
+            if (cp.Flag == CrossPointFlag.None)
             {
                 //平行・同一線上
                 CadPoint p1 = p12 - p11;
@@ -192,7 +192,7 @@ namespace CadMath2D
         public static CadPoint[] GetMidLine(CadPoint p11, CadPoint p12, CadPoint p21, CadPoint p22, CadPoint p)
         {
             CrossPoint cp = GetCrossPoint(p11, p12, p21, p22);
-            if (cp.Flag == CROSSPOINT_TYPE.OTHER)
+            if (cp.Flag == CrossPointFlag.None)
             {
                 //平行・同一線上
                 CadPoint p1 = p12 - p11;

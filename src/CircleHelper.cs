@@ -361,12 +361,12 @@ public static class CircleHelper {
         var mp = (p - mids2[0]).UnitPoint();
         mp.Rotate90();
         var cp1 = CrossPointHelper.GetCrossPoint(mids2[0], mids2[1], p, p + mp);
-        if (cp1.Flag != CrossPointHelper.POINT_IS.NONE) {
+        if (cp1.Flag != CrossPointHelper.CrossPointFlag.None) {
           var r1 = (cp1.P - p).Hypot();
           if (!CadMath.FloatEQ(r1, 0)) rs.Add(new CircleParameter(cp1.P, r1));
         }
         var cp2 = CrossPointHelper.GetCrossPoint(mids2[0], mids2[2], p, p + mp);
-        if (cp2.Flag != CrossPointHelper.POINT_IS.NONE) {
+        if (cp2.Flag != CrossPointHelper.CrossPointFlag.None) {
           var r2 = (cp2.P - p).Hypot();
           if (!CadMath.FloatEQ(r2, 0)) rs.Add(new CircleParameter(cp2.P, r2));
         }
@@ -543,7 +543,7 @@ public static class CircleHelper {
       pis.Add(CrossPointHelper.GetPerpPoint(p31, p32, ps.Last().P));
     }
     for (int i = 0; i < ps.Count; i++) {
-      if (ps[i].Flag != CrossPointHelper.POINT_IS.NONE) cs.Add(new CircleParameter(ps[i].P, (pis[i].P - ps[i].P).Hypot()));
+      if (ps[i].Flag != CrossPointHelper.CrossPointFlag.None) cs.Add(new CircleParameter(ps[i].P, (pis[i].P - ps[i].P).Hypot()));
     }
     return cs.ToArray();
   }

@@ -32,10 +32,10 @@ namespace CadMath2D
             LineParameter l1, CadPoint hp1,
             LineParameter l2, CadPoint hp2)
         {
-            // The two lines are intersected first; NonCross stops before anything changes, and
+            // The two lines are intersected first; None (parallel) stops before anything changes, and
             // otherwise both lines are pulled onto the one crossing.
             var cp1 = CrossPointHelper.GetCrossPoint(l1.P0, l1.P1, l2.P0, l2.P1);
-            if (cp1.Flag == CrossPointHelper.CrossPointFlag.NonCross)
+            if (cp1.Flag == CrossPointHelper.CrossPointFlag.None)
             {
                 return false;
             }
@@ -228,7 +228,7 @@ namespace CadMath2D
                     // only after both results exist.
                     var cp1 = CrossPointHelper.GetCrossPoint(
                         line.P0, line.P1, p0, p1);
-                    if (cp1.Flag == CrossPointHelper.CrossPointFlag.NonCross)
+                    if (cp1.Flag == CrossPointHelper.CrossPointFlag.None)
                     {
                         return Array.Empty<CadPoint>();
                     }

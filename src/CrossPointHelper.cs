@@ -227,7 +227,7 @@ public static class CrossPointHelper
     /// <param name="deg">The angle of rotation in degrees.</param>
     /// <returns>A list of cross points between the line and the circle or ellipsis.</returns>
     public static List<CrossPoint> GetLineCircleCrossPoint(CadPoint p1, CadPoint p2,
-                                  CadPoint p0, double radius, double flat, double deg)
+                                  CadPoint p0, double radius, double flat = 1, double deg = 0)
     {
         CadPoint q1 = p2 - p0;
         CadPoint q0 = p1 - p0;

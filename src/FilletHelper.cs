@@ -621,7 +621,7 @@ namespace CadMath2D
 			// holding p. cpa and cpc are the endpoints nearer the intersection; cpb and cpd are
 			// the farther ones.
 			var result = CrossPointHelper.GetCrossPoint(line1.P0, line1.P1, line2.P0, line2.P1);
-			if (result.Flag == CrossPointHelper.CrossPoint.CrossPointFlag.Parallel) {
+			if (result.Flag == CrossPointHelper.CrossPointFlag.None) {
 				return (null, new CadPoint(), new CadPoint(), new CadPoint(), new CadPoint());
 			}
 

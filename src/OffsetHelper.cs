@@ -143,19 +143,19 @@ namespace CadMath2D {
 
 		private static CadPoint GetCrossPoint((CadPoint p0, CadPoint p1) e1, (CadPoint p0, CadPoint p1) e2) {
 			var v = CrossPointHelper.GetCrossPoint(e1.p0, e1.p1, e2.p0, e2.p1);
-			if (v.Flag == CrossPointHelper.CrossPointFlag.NotCross) { return (e1.p1 + e2.p0) / 2; }
+			if (v.Flag == CrossPointHelper.CrossPointFlag.None) { return (e1.p1 + e2.p0) / 2; }
 			return v.P;
 		}
 
 		private static CadPoint GetPolylineEdgeCrossPoint((CadPoint p0, CadPoint p1, bool flag) e1, (CadPoint p0, CadPoint p1, bool flag) e2) {
 			var v = CrossPointHelper.GetCrossPoint(e1.p0, e1.p1, e2.p0, e2.p1);
-			if (v.Flag == CrossPointHelper.CrossPointFlag.NotCross) { return e1.p1; }
+			if (v.Flag == CrossPointHelper.CrossPointFlag.None) { return e1.p1; }
 			return v.P;
 		}
 
 		private static CadPoint[] GetPolylineEdgeCrossPoint2((CadPoint p0, CadPoint p1, bool flag) e1, (CadPoint p0, CadPoint p1, bool flag) e2, double offset, bool bevel) {
 			var v = CrossPointHelper.GetCrossPoint(e1.p0, e1.p1, e2.p0, e2.p1);
-			if (v.Flag == CrossPointHelper.CrossPointFlag.NotCross) {
+			if (v.Flag == CrossPointHelper.CrossPointFlag.None) {
 				return new[] { e1.p1 };
 			}
 			if (bevel && v.Flag == CrossPointHelper.CrossPointFlag.NotOnLine) {

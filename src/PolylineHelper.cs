@@ -89,7 +89,7 @@ namespace CadMath2D
         /// <param name="isLoop">[in] ループフラグ.</param>
         /// <param name="func">[in] 処理.</param>
         /// <returns>全線分が列挙されればtrueを返します．途中での処理中断時は，falseを返します．.</returns>
-        public static bool EnumPoints(IReadOnlyList<CadPoint> points, bool isLoop, Func<CadPoint, CadPoint, int, bool> func)
+        public static bool EnumPoints(this IReadOnlyList<CadPoint> points, bool isLoop, Func<CadPoint, CadPoint, int, bool> func)
         {
             var count = points.Count;
 

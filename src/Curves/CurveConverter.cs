@@ -217,7 +217,7 @@ public static class CurveConverter
 
             var ret = CrossPointHelper.GetCrossPoint(
                 p1, p1 + p1t, p2, p2 + p2t);
-            if (ret.Flag == LineCross.NotCross)
+            if (ret.Flag == CrossPointHelper.CrossPointFlag.None)
                 throw new ArithmeticException("ApproximateEllipseByArcs() : Not found cross point of tangent lines");
             var pic = PolylineHelper.GetIncenterPoint(p1, p2, ret.P);
 
@@ -234,10 +234,10 @@ public static class CurveConverter
             else
             {
                 var ret1 = CalcBiArcCenter(p1, p1 + p1t, pic);
-                if (ret1.Flag == LineCross.NotCross)
+                if (ret1.Flag == CrossPointHelper.CrossPointFlag.None)
                     throw new ArithmeticException("ApproximateEllipseByArcs() : not found center1");
                 var ret2 = CalcBiArcCenter(p2, p2 + p2t, pic);
-                if (ret2.Flag == LineCross.NotCross)
+                if (ret2.Flag == CrossPointHelper.CrossPointFlag.None)
                     throw new ArithmeticException("ApproximateEllipseByArcs() : not found center2");
                 var r1 = (p1 - ret1.P).Hypot();
                 var sa1 = (p1 - ret1.P).GetAngle360();
@@ -367,7 +367,7 @@ public static class CurveConverter
                 if (CadMath.FloatLE(rt1, epsilon))
                 {
                     var retc = CalcBiArcCenter(pp.Item1, pp.Item2, ps);
-                    if (retc.Flag == LineCross.NotCross)
+                    if (retc.Flag == CrossPointHelper.CrossPointFlag.None)
                     {
                         continue;
                     }
@@ -380,7 +380,7 @@ public static class CurveConverter
                         var dsw = Math.Asin(CadPoint.Cross(v1, v2));
 
                         var ret4 = CalcBiArcCenter(pp.Item4, pp.Item3, ps);
-                        if (ret4.Flag == LineCross.NotCross)
+                        if (ret4.Flag == CrossPointHelper.CrossPointFlag.None)
                         {
                             continue;
                         }

@@ -36,9 +36,9 @@ namespace CadMath2D.Hatching
             var ymax = double.MinValue;
             foreach (var polygon in mPolygons)
             {
-                foreach (var p in polygon)
+                foreach (var pt in polygon)
                 {
-                    var p1 = mtxInv * p;
+                    var p1 = mtxInv * pt;
                     if (xmin > p1.X) { xmin = p1.X; }
                     if (xmax < p1.X) { xmax = p1.X; }
                     if (ymin > p1.Y) { ymin = p1.Y; }

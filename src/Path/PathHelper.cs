@@ -61,7 +61,7 @@ public static class PathHelper
     return Tuple.Create(ret, cps);
   }
 
-  public static bool WalkPath(IReadOnlyList<IPathElement> path, Func<CadPoint, bool>? startAction,
+  public static bool WalkPath(this IReadOnlyList<IPathElement> path, Func<CadPoint, bool>? startAction,
       Func<CadPoint, CadPoint, bool> lineAction,
       Func<CadPoint, CadPoint, CadPoint, CadPoint, bool> bezierAction,
       Func<CadPoint, CadPoint, bool, bool>? endAction = null)

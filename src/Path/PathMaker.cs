@@ -204,8 +204,8 @@ namespace CadMath2D.Path
             var p2 = CadPoint.Pole(center, radius, flatness, CadMath.DegToRad(startDeg + sweepDeg));
             p1.Rotate(center, th);
             p2.Rotate(center, th);
-            var dir = sweepDeg < 0 ? -sweepDeg < 180 ? Curves.CurveConverter.ArcDirection.Right : Curves.CurveConverter.ArcDirection.DualRight
-                : sweepDeg < 180 ? Curves.CurveConverter.ArcDirection.Left : Curves.CurveConverter.ArcDirection.DualLeft;
+            var dir = sweepDeg < 0 ? -sweepDeg < 180 ? Curves.CurveConverter.ArcDirection.Right : Curves.CurveConverter.ArcDirection.RightLarge
+                : sweepDeg < 180 ? Curves.CurveConverter.ArcDirection.Left : Curves.CurveConverter.ArcDirection.LeftLarge;
             BeginPath(center);
             AddLine(p1);
             AddArc(radius, p2, dir, flatness, angleDeg);
