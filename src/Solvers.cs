@@ -50,7 +50,7 @@ public static class Solvers
         {
             var b1 = b / a;
             var c1 = c / a;
-            if (CadMath.FloatEQ(c, 0))
+            if (CadMath.FloatEQ(c1, 0))
             {
                 return [new(0, 0), new(-b1, 0)];
             }

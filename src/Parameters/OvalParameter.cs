@@ -182,7 +182,7 @@ namespace CadMath2D.Parameters
             var sth = Math.Sin(th1);
             if (CadMath.FloatEQ(cth, 0))
             {
-                return (Math.Abs(radius * my), Math.Abs(flatness * mx / my), 0);
+                return (Math.Abs(radius * my), Math.Abs(flatness * mx / my), angleDeg);
             }
             if (CadMath.FloatEQ(sth, 0))
             {

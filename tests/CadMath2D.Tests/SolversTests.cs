@@ -57,4 +57,13 @@ public class SolversTests
         Func<double[], double>[] df = [v => 1, v => 0, v => 0];
         Assert.Throws<ArgumentException>(() => Solvers.NewtonEqN([1, 2], f, df));
     }
+
+    [Fact]
+    public void QuadEqCSolvesSmallCoefficientsInProportion()
+    {
+        // 1e-3 x² - 3e-3 x + 2e-7 = 0 is x² - 3x + 2e-4 = 0: x = (3 ± √(9 - 8e-4)) / 2.
+        var roots = Solvers.QuadEqC(1e-3, -3e-3, 2e-7).Select(r => r.Re).Order().ToArray();
+        Assert.Equal((3 - Math.Sqrt(9 - 8e-4)) / 2, roots[0], 12);
+        Assert.Equal((3 + Math.Sqrt(9 - 8e-4)) / 2, roots[1], 9);
+    }
 }
