@@ -25,7 +25,7 @@ public static class CircleHelper {
     return CadMath.FloatLE(TranslatePoint(center, flatness, angleDeg, p, false).Hypot(), radius);
   }
   public static bool IsPointOnCircle(CadPoint center, double radius, double flatness, double angleDeg, CadPoint p) {
-    return CadMath.FloatLE(TranslatePoint(center, flatness, angleDeg, p, false).Hypot() - radius, 0);
+    return CadMath.FloatEQ(TranslatePoint(center, flatness, angleDeg, p, false).Hypot(), radius);
   }
   public static bool IsPointOnArc(CadPoint center, double radius, double flatness, double angleDeg, double startDeg, double sweepDeg, CadPoint p) {
     if (!IsPointOnCircle(center, radius, flatness, angleDeg, p)) return false;
@@ -168,7 +168,7 @@ public static class CircleHelper {
   /// <summary>移動量を最小限にする円弧を求める</summary>
   public static int GetNearArc(IReadOnlyList<ArcParameter> arcs, CadPoint p) {
     var d = double.MaxValue;
-    int k = 0;
+    int k = -1;
     for (int i = 0; i < arcs.Count; i++) {
       var a = (p - arcs[i].P0).GetAngle360();
       if (CadMath.IsAngleContainedInArc(arcs[i].StartAngle, arcs[i].SweepAngle, a)) {
@@ -220,7 +220,7 @@ public static class CircleHelper {
       points.Add(e);
       k += step;
     }
-    if (CadMath.FloatEQ(k, sweep) == false) {
+    if (CadMath.FloatEQ(k - step, sweep) == false) {
       var e = CadPoint.Pole(p0, radius, flatness, CadMath.DegToRad(start + sweep));
       e.Rotate(p0, CadMath.DegToRad(angleDeg));
       points.Add(e);
@@ -668,7 +668,7 @@ public static class CircleHelper {
       oval.Rotate(center1, -angle1);
       oval.Scale(center1, flatness1, 1);
     }
-    var angle2 = CadMath.DegToRad(angleDeg2);
+    var angle2 = CadMath.DegToRad(ovals[1].Angle);
     foreach (var oval in ovals) {
       oval.Rotate(center1, -angle2);
     }
@@ -797,7 +797,7 @@ public static class CircleHelper {
     var B = (4 * y0 + 4 * y1 + 4 * r0) * xx0 + (-8 * x1 * y0 + (-8 * y1 - 8 * r0) * x1) * x0 + 4 * yyy0 + (-4 * y1 + 4 * r0) * yy0
         + (4 * xx1 - 4 * yy1 - 4 * rr0) * y0 + (4 * y1 + 4 * r0) * xx1 + 4 * yyy1 - 4 * r0 * yy1 + 4 * rr0 * y1 - 4 * rrr0;
     var C = -xxxx0 + 4 * x1 * xxx0 + (-2 * yy0 - 6 * xx1 - 2 * yy1 + 2 * rr0) * xx0
-        + (4 * x1 * yy0 + 4 * xxx1 + (4 * yy1 - 4 * rr0) * x1) * x0 - yyyy0 + (-2 * xx1 + 2 * yy1 + 2 * rr0) * yy0 - xxxx1 + (-2 * yy1 + 2 * rr0) * xx1 - 2 * rr0 * yy1 - rrrr0;
+        + (4 * x1 * yy0 + 4 * xxx1 + (4 * yy1 - 4 * rr0) * x1) * x0 - yyyy0 + (-2 * xx1 + 2 * yy1 + 2 * rr0) * yy0 - xxxx1 + (-2 * yy1 + 2 * rr0) * xx1 - 2 * rr0 * yy1 - rrrr0 - yyyy1;
     var rs = Solvers.QuadEq(A, B, C);
     for (int i = 0; i < rs.Length; i++) {
       var y = -2 * x0 + 2 * x1;
