@@ -148,7 +148,7 @@ public static class CrossPointHelper
         return new PerpPoint(q0*t + p0, isOnLine);
     }
 
-    private const double CrossPointBezierLengthDelte = 4.0;
+    private const double CrossPointBezierLengthDelte = 0.25;
 
     /// <summary>
     /// Get the cross points between a line and a polyline.
@@ -184,13 +184,13 @@ public static class CrossPointHelper
                 //start point
                 if(i == 0)
                 {
-                    if(CadMath.FloatGT(CadPoint.Dot(cp.P - p3, p2 - p3), 0.0))
+                    if(cp.Flag != CrossPointFlag.None && CadMath.FloatGT(CadPoint.Dot(cp.P - p3, p2 - p3), 0.0))
                         cps.Add(cp);
                 }
                 //end point
                 else if(i == n - 2)
                 {
-                    if(CadMath.FloatGE(CadPoint.Dot(cp.P - p2, p3 - p2), 0.0))
+                    if(cp.Flag != CrossPointFlag.None && CadMath.FloatGE(CadPoint.Dot(cp.P - p2, p3 - p2), 0.0))
                         cps.Add(cp);
                 }
                 else if(cp.Flag.HasFlag(CrossPointFlag.OnLine2))
@@ -893,7 +893,7 @@ public static class CrossPointHelper
                                {
                                    if(f)
                                    {
-                                       var cp = GetCrossPoint(p1, p2, p01, p02);
+                                       var cp = GetCrossPoint(p01, p02, p1, p2);
                                        AddPathCrossPoint(cps, cp, true);
                                    }
                                    return true;
@@ -990,6 +990,7 @@ public static class CrossPointHelper
                                    }
                                    return true;
                                });
+        cps.RemoveAll(x => x.Flag != CrossPointFlag.OnLine1And2);
         return cps;
     }
 
@@ -1024,6 +1025,7 @@ public static class CrossPointHelper
                                    }
                                    return true;
                                });
+        cps.RemoveAll(x => x.Flag != CrossPointFlag.OnLine1And2);
         return cps;
     }
 
@@ -1190,7 +1192,7 @@ public static class CrossPointHelper
             {
                 var cx = (-2 * qy * t + qy2 - r2_2 * f2_2 + r1_2) / (1 - f2_2);     //0割は 円の場合処理が分離されているので起きない
                 if(cx < 0.0)
-                    return cps;
+                    continue;
                 var qx1 = Math.Sqrt(cx);
                 q.Set(qx1, t);
                 cps.Add(new CrossPoint(q + p1, CrossPointFlag.OnLine1And2));
