@@ -124,7 +124,8 @@ namespace CadMath2D
                 var bp1 = polySrc[(src1.index + 1) % polySrc.Count];
 
                 // t0 stays 0 throughout, because after each span the remaining parameters are
-                // rescaled so the rest of the segment, from p1 to bp1, again runs from 0 to 1.
+                // rescaled so the rest of the segment, from p1 to bp1, again runs from 0 to 1;
+                // only the first span (j == 1) starts at the segment's own start.
                 var t0 = 0.0;
                 for (int j = 1; j < src1.tList.Count; j++)
                 {
@@ -142,7 +143,7 @@ namespace CadMath2D
                             // A new run starts at bp0, which is the segment start or, after
                             // rescaling, the last cut point.
                             ret1.Add(bp0);
-                            if (src1.index == 0 && CadMath.FloatEQ(t0, 0.0))
+                            if (src1.index == 0 && j == 1)
                             {
                                 flag1 = true;
                             }

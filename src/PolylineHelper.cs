@@ -186,6 +186,7 @@ namespace CadMath2D
                             insert2.Add(points[i]);
                         }
 
+                        Degenerate(insert2, false);
                         if (insert2.Count > 1)
                         {
                             ret.Add(insert2);

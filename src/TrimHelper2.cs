@@ -397,7 +397,10 @@ public static class TrimHelper2 {
 
         }
         foreach (var p in cpp) {
-            cps.Add((ConvertAngle(p, src, a0), VertexFlag.Cross));
+            double a = ConvertAngle(p, src, a0);
+            if (CadMath.FloatLE(a, a1)) {
+                cps.Add((a, VertexFlag.Cross));
+            }
         }
         cps.Add((ConvertAngle(hitPoint, src, a0), VertexFlag.Hit));
         cps.Sort((a,b) => Math.Sign(a.Item1 - b.Item1));

@@ -74,18 +74,14 @@ public static class TrimHelper3
       var prev = cps[hitIndex - 1];
       for (var i = prev.Item1; i < sindex; i++)
         diss += (points[i] - points[i + 1]).Hypot();
-      diss -= (points[prev.Item1] -
-            LineHelper.GetLinePointByParameter(points[prev.Item1], points[prev.Item1 + 1],
-                prev.Item2)).Hypot();
+      diss -= prev.Item2 * (points[prev.Item1 + 1] - points[prev.Item1]).Hypot();
     }
     if (hitIndex < cps.Count - 1) {
       disp = (sp - points[sindex + 1]).Hypot();
       var next = cps[hitIndex + 1];
       for (var i = sindex + 1; i < next.Item1 + 1; i++)
         disp += (points[i] - points[i + 1]).Hypot();
-      disp -= (points[next.Item1 + 1] -
-            LineHelper.GetLinePointByParameter(points[next.Item1], points[next.Item1 + 1],
-                next.Item2)).Hypot();
+      disp -= (1 - next.Item2) * (points[next.Item1 + 1] - points[next.Item1]).Hypot();
     }
 
     var ret = new Parameters.PolylineParameter();
