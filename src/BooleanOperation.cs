@@ -314,6 +314,10 @@ public static class BooleanOperation
 		edge.Count = -1;
 		i++;
 		for (; ; ) {
+			if (CadPoint.PointEQ(p0, nextP)) {
+				PolylineHelper.Degenerate(pol, true, false);
+				return pol;
+			}
 			i = SearchEdge(edges, i, nextP, countMask);
 			if (i == -1) {
 				if (pol.Count > 1 && CadPoint.PointEQ(p0, nextP)) {

@@ -470,6 +470,10 @@ namespace CadMath2D
                 }
                 edge.flag = EdgeFlag.Remove;
                 edgePos++;
+                if (CadPoint.PointEQ(rtn[0], rtn[rtn.Count - 1]))
+                {
+                    break;
+                }
             }
 
             if (CadPoint.PointEQ(rtn[0], rtn[rtn.Count - 1]))
