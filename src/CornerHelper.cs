@@ -64,11 +64,11 @@ namespace CadMath2D
             LineParameter line, CadPoint hitPoint1,
             OvalArcParameter arc, CadPoint hitPoint2)
         {
+            arc.Normalize();
             var oArc = arc.Copy();
-            // oArc keeps the arc as passed in, for the frame steps. Rotating by −Angle, shrinking
+            // oArc keeps the normalized arc, for the frame steps. Rotating by −Angle, shrinking
             // y by 1/Flatness and moving the centre to the origin turn the ellipse into a circle
             // of radius Radius. The line and both hit points get the same steps.
-            arc.Normalize();
 
             // 角度→ラジアン変換
             var angle = CadMath.DegToRad(oArc.Angle);
@@ -136,8 +136,8 @@ namespace CadMath2D
         {
             // arcOrg is arc1's normalized frame, used to map arc2 and the hit points into arc1's
             // circle frame, as MakeLineArcCorner maps the line.
+            arc1.Normalize();
             var arcOrg = arc1.Copy();
-            arcOrg.Normalize();
 
             var arc2Org = arc2.Copy();
             arc2Org.Normalize();
@@ -487,7 +487,7 @@ namespace CadMath2D
 
             // The end moves if the point comes no later than the end, counterclockwise from the
             // hit. The start moves if the point comes at or past the start. Otherwise the end
-            // nearer the hit in angle moves. For start 0, sweep 90 and hit 45, a crossing at 60
+            // nearer the point in angle moves. For start 0, sweep 90 and hit 45, a crossing at 60
             // gives pm 15 ≤ 45, so the end is trimmed. For hit 30 and a crossing at 350, pm 320 is
             // neither ≤ 60 nor ≥ 330, and the start is nearer, so the start moves.
             if (CadMath.FloatLE(pm, pm1))
@@ -498,7 +498,7 @@ namespace CadMath2D
             {
                 a0 = pc;
             }
-            else if (Math.Abs((a0k / ck).Arg()) < Math.Abs((amk / ck).Arg()))
+            else if (Math.Abs((a0k / new Complex(pc.X, pc.Y)).Arg()) < Math.Abs((amk / new Complex(pc.X, pc.Y)).Arg()))
             {
                 a0 = pc;
             }

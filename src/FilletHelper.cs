@@ -408,12 +408,12 @@ namespace CadMath2D
 
 			bool found = false;
 			ArcParameter filletArc = new ArcParameter();
-			// The first candidate that is equidistant, within tolerance, from both tangent points
-			// is chosen, since only a circle touching both arcs at those points satisfies this.
+			// The first candidate whose radius, within tolerance, is its distance to both tangent
+			// points is chosen, since only a circle touching both arcs at those points satisfies this.
 			foreach (var f in candidates) {
 				double df0 = (f.P0 - fillet[0]).Hypot();
 				double df1 = (f.P0 - fillet[1]).Hypot();
-				found = CadMath.FloatEQ(df0, df1);
+				found = CadMath.FloatEQ(df0, f.Radius) && CadMath.FloatEQ(df1, f.Radius);
 				if (found) {
 					filletArc.P0 = f.P0;
 					filletArc.Radius = f.Radius;
@@ -514,13 +514,14 @@ namespace CadMath2D
 			double se = CadMath.NormalizeAngle360(CadMath.RadToDeg((ce / cp).Arg()));
 			// A tangent between p and the end replaces the end, and one between the start and p
 			// replaces the start. One outside the arc replaces whichever end is angularly closer
-			// to p. E.g. start 0°, sweep 90°, p at 45°: se = 45 and ss = 315; a tangent at 60°
-			// gives ap 15 and moves the end, while one at 10° gives ap 325 and moves the start.
+			// to the tangent point. E.g. start 0°, sweep 90°, p at 45°: se = 45 and ss = 315; a
+			// tangent at 60° gives ap 15 and moves the end, while one at 10° gives ap 325 and
+			// moves the start.
 			if (CadMath.FloatLE(ap, se)) {
 				e = a;
 			} else if (CadMath.FloatGE(ap, ss)) {
 				s = a;
-			} else if (Math.Abs((cs / cp).Arg()) < Math.Abs((ce / cp).Arg())) {
+			} else if (Math.Abs((cs / a.ToComplex()).Arg()) < Math.Abs((ce / a.ToComplex()).Arg())) {
 				s = a;
 			} else {
 				e = a;
