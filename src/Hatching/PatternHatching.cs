@@ -114,6 +114,7 @@ namespace CadMath2D.Hatching
                 acrElems.Add(p2);
                 for (var i = 0; i < acrElems.Count - 1; i++)
                 {
+                    if (CadPoint.PointEQ(acrElems[i], acrElems[i + 1])) { continue; }
                     var mcnt = 0;
                     var pc = (acrElems[i] + acrElems[i + 1]) * 0.5;
                     foreach (var polygon in mPolygons)

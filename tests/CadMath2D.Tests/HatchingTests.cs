@@ -46,4 +46,13 @@ public class HatchingTests
         Assert.All(dashes, l => Assert.True(l.P0.X >= 0 && l.P1.X <= 4));
         Assert.Empty(h.CreateHatching(P(0, 0), P(1, 0), P(2, 0)));
     }
+
+    [Fact]
+    public void ADashThatStartsOrEndsOnTheBoundaryLeavesNoEmptyLine()
+    {
+        // From (0, 0.5) the dashes 0..1 and 2..3 start on or lie inside the left side; 4..5 starts on the right.
+        var dashes = new PatternHatching([Frame[0]], [new LineParameter(0, 0, 1, 0)]).CreateHatching(P(0, 0.5), P(2, 0), P(0, 1));
+        Assert.Equal(8, dashes.Count);
+        Assert.All(dashes, l => Assert.Equal(1, (l.P1 - l.P0).Hypot(), 9));
+    }
 }
