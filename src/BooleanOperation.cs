@@ -320,10 +320,6 @@ public static class BooleanOperation
 			}
 			i = SearchEdge(edges, i, nextP, countMask);
 			if (i == -1) {
-				if (pol.Count > 1 && CadPoint.PointEQ(p0, nextP)) {
-					PolylineHelper.Degenerate(pol, true, false);
-					return pol;
-				}
 				i = SearchEdge(edges, countMask);
 				if (i == -1) {
 					return null;
