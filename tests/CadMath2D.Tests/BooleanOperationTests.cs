@@ -4,8 +4,6 @@ namespace CadMath2D.Tests;
 
 public class BooleanOperationTests
 {
-    static CadPoint P(double x, double y) => new(x, y);
-
     static List<CadPoint> Rect(double x0, double y0, double x1, double y1) => [P(x0, y0), P(x1, y0), P(x1, y1), P(x0, y1)];
 
     static double Area(IEnumerable<IReadOnlyList<CadPoint>> polygons) => polygons.Sum(PolylineHelper.MeasureArea);
@@ -62,9 +60,7 @@ public class BooleanOperationTests
 
     static List<IPathElement> Path(List<CadPoint> polygon) => PathMaker.CreatePathList(m => m.AddPolyline(polygon, true));
 
-    // The area that the path's loops enclose together, a loop turned the other way being a hole.
-    static double PathArea(List<IPathElement> path) => Math.Abs(PathConverter.PathToPolylineList(path, 64).Sum(l =>
-        Enumerable.Range(0, l.Count).Sum(i => CadPoint.Cross(l[i], l[(i + 1) % l.Count])) / 2));
+    static double PathArea(List<IPathElement> path) => Math.Abs(Assertions.SignedArea(path));
 
     // J30
     [Fact]

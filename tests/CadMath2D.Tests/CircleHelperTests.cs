@@ -4,8 +4,6 @@ namespace CadMath2D.Tests;
 
 public class CircleHelperTests
 {
-    static CadPoint P(double x, double y) => new(x, y);
-
     static double DistanceToLine(CadPoint c, CadPoint a, CadPoint b) => Math.Abs(CadPoint.Cross(b - a, c - a)) / (b - a).Hypot();
 
     static void TouchesLine(CircleParameter c, CadPoint a, CadPoint b) =>

@@ -6,8 +6,6 @@ namespace CadMath2D.Tests;
 
 public class CrossPointHelperTests
 {
-    static CadPoint P(double x, double y) => new(x, y);
-
     static readonly List<CadPoint> Square = [P(0, 0), P(2, 0), P(2, 2), P(0, 2)];
 
     // The Bézier (0,0), (0,1), (2,1), (2,0): x = 6t² - 4t³, y = 3t(1 - t).

@@ -6,8 +6,6 @@ namespace CadMath2D.Tests;
 
 public class CurveTests
 {
-    static CadPoint P(double x, double y) => new(x, y);
-
     // The Bézier (0,0), (0,1), (2,1), (2,0): x = 6t² - 4t³, y = 3t(1 - t).
     static readonly CadPoint[] Arch = [P(0, 0), P(0, 1), P(2, 1), P(2, 0)];
 

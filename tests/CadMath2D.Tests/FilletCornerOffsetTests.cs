@@ -6,8 +6,6 @@ namespace CadMath2D.Tests;
 
 public class FilletCornerOffsetTests
 {
-    static CadPoint P(double x, double y) => new(x, y);
-
     static CadPoint At(CadPoint c, double r, double deg) => CadPoint.Pole(c, r, 1, deg * Math.PI / 180);
 
     static double Deg(double x, double y) => CadMath.RadToDeg360(Math.Atan2(y, x));

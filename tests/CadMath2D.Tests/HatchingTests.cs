@@ -5,8 +5,6 @@ namespace CadMath2D.Tests;
 
 public class HatchingTests
 {
-    static CadPoint P(double x, double y) => new(x, y);
-
     // A 4 × 4 square with a 2 × 2 hole.
     static readonly List<List<CadPoint>> Frame =
         [[P(0, 0), P(4, 0), P(4, 4), P(0, 4)], [P(1, 1), P(1, 3), P(3, 3), P(3, 1)]];

@@ -5,12 +5,6 @@ namespace CadMath2D.Tests;
 
 public class PathTests
 {
-    static CadPoint P(double x, double y) => new(x, y);
-
-    // The area that a path's loops enclose, signed: anticlockwise loops count positive.
-    static double Area(IReadOnlyList<IPathElement> path) => PathConverter.PathToPolylineList(path, 64).Sum(l =>
-        Enumerable.Range(0, l.Count).Sum(i => CadPoint.Cross(l[i], l[(i + 1) % l.Count])) / 2);
-
     // J37
     [Fact]
     public void BuildsPaths()
@@ -29,12 +23,12 @@ public class PathTests
         Assert.Equal(3, Assert.IsType<BezierPathElement>(path[2]).Points.Count);
         Assert.True(Assert.IsType<EndPathElement>(path[3]).IsClosed);
         // A 2 × 2 square and the cap over (2,2)-(0,2): -∫(y - 2) dx = 18·B(2, 4) = 0.9.
-        Assert.Equal(4 + 0.9, Area(path), 0.002);
+        Assert.Equal(4 + 0.9, SignedArea(path), 0.002);
 
-        Assert.Equal(8 - (4 - Math.PI) * 0.25, Area(PathMaker.CreatePathList(m => m.AddRoundRect(new CadRect(4, 2, 0, 0), 0.5, 0.5))), 0.002);
-        Assert.Equal(Math.PI * 2, Area(PathMaker.CreatePathList(m => m.AddCircle(P(3, 3), 2, 0.5, 30))), 0.002);
-        Assert.Equal(Math.PI / 4, Area(PathMaker.CreatePathList(m => m.AddFan(P(0, 0), 1, 0, 90))), 0.002);
-        Assert.Equal(-3 * Math.PI / 4, Area(PathMaker.CreatePathList(m => m.AddFan(P(0, 0), 1, 0, -270))), 0.01);
+        Assert.Equal(8 - (4 - Math.PI) * 0.25, SignedArea(PathMaker.CreatePathList(m => m.AddRoundRect(new CadRect(4, 2, 0, 0), 0.5, 0.5))), 0.002);
+        Assert.Equal(Math.PI * 2, SignedArea(PathMaker.CreatePathList(m => m.AddCircle(P(3, 3), 2, 0.5, 30))), 0.002);
+        Assert.Equal(Math.PI / 4, SignedArea(PathMaker.CreatePathList(m => m.AddFan(P(0, 0), 1, 0, 90))), 0.002);
+        Assert.Equal(-3 * Math.PI / 4, SignedArea(PathMaker.CreatePathList(m => m.AddFan(P(0, 0), 1, 0, -270))), 0.01);
         Assert.Throws<Exception>(() => PathMaker.CreatePathList(m => m.AddLine(P(1, 1))));
 
         var maker = new PathMaker();
@@ -64,7 +58,7 @@ public class PathTests
             m.AddArc(1, P(0, 1), dir);
             m.EndPath(true);
         });
-        Assert.Equal(area, Area(path), 0.01);
+        Assert.Equal(area, SignedArea(path), 0.01);
     }
 
     [Fact]

@@ -2,8 +2,6 @@ namespace CadMath2D.Tests;
 
 public class PolylineHelperTests
 {
-    static CadPoint P(double x, double y) => new(x, y);
-
     // The L of area 10·4 + 4·6 = 64, anticlockwise.
     static readonly List<CadPoint> L = [P(0, 0), P(10, 0), P(10, 4), P(4, 4), P(4, 10), P(0, 10)];
     static readonly List<CadPoint> Square = [P(0, 0), P(2, 0), P(2, 2), P(0, 2)];

@@ -4,8 +4,6 @@ namespace CadMath2D.Tests;
 
 public class TrimTests
 {
-    static CadPoint P(double x, double y) => new(x, y);
-
     // The crossings of a-b, extended, with the vertical x = c.
     static IReadOnlyList<CadPoint> AtX(CadPoint a, CadPoint b, params double[] xs) =>
         xs.Select(x => CrossPointHelper.GetCrossPoint(a, b, P(x, 0), P(x, 1))).Where(c => c.Flag != CrossPointHelper.CrossPointFlag.None).Select(c => c.P).ToList();
