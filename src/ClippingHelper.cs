@@ -271,6 +271,12 @@ namespace CadMath2D
             {
                 angle0 = arc1.StartAngle;
                 angle1 = arc1.SweepAngle;
+                // A clockwise arc is taken as the same span anticlockwise.
+                if (angle1 < 0)
+                {
+                    angle0 = CadMath.NormalizeAngle360(angle0 + angle1);
+                    angle1 = -angle1;
+                }
             }
 
             // The span ends 0 and the sweep are always cut points; crossings are added between

@@ -184,7 +184,7 @@ public static class CrossPointHelper
                 //start point
                 if(i == 0)
                 {
-                    if(cp.Flag != CrossPointFlag.None && CadMath.FloatGT(CadPoint.Dot(cp.P - p3, p2 - p3), 0.0))
+                    if(cp.Flag != CrossPointFlag.None && (n == 2 || CadMath.FloatGT(CadPoint.Dot(cp.P - p3, p2 - p3), 0.0)))
                         cps.Add(cp);
                 }
                 //end point
@@ -1079,7 +1079,7 @@ public static class CrossPointHelper
         //始点セグメントの場合
         if(i == 0)
         {
-            if(CadMath.FloatGT(CadPoint.Dot(cp.P - p2, p1 - p2), 0.0))
+            if(n == 2 || CadMath.FloatGT(CadPoint.Dot(cp.P - p2, p1 - p2), 0.0))
                 ret.Add(cp);
         }
         else

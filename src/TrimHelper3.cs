@@ -150,7 +150,7 @@ public static class TrimHelper3
 
     var prevDif = an - angles[hitIndex - 1].Item1;
     int ret;
-    if (angles[hitIndex + 1].Item1 - an < prevDif) {
+    if (angles[hitIndex + 1].Item2 != VertexFlag.Vertex && angles[hitIndex + 1].Item1 - an < prevDif) {
       n.SweepAngle = CadMath.NormalizeAngle360(angles[hitIndex + 1].Item1);
       ret = 1;
     } else {

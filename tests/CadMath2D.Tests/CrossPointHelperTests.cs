@@ -77,6 +77,13 @@ public class CrossPointHelperTests
     }
 
     [Fact]
+    public void ATwoPointOpenPolylineIsExtendedPastBothEnds()
+    {
+        AssertPoints(GetLinePolylineCrossPoint(P(2, -1), P(2, 1), [P(0, 0), P(2, 0)], false), 1e-9, P(2, 0));
+        AssertPoints(GetPolylineCircleCrossPoint([P(0, 0), P(1, 0)], false, P(0, 0), 1, 1, 0), 1e-9, P(-1, 0), P(1, 0));
+    }
+
+    [Fact]
     public void CircleAgainstOvalKeepsTheRootsAfterAnInvalidOne()
     {
         // x² + y² = 1 and x²/4 + (y + 1.5)² = 1: y² + 4y + 2 = 0, y = √2 - 2, x = ±√(1 - y²).

@@ -137,6 +137,27 @@ public class FilletCornerOffsetTests
     }
 
     [Fact]
+    public void CornersOfATwoPointPolylinePastItsEnd()
+    {
+        var m = new LineParameter(0, 0, 4, 0);
+        var poly = new PolylineParameter([P(6, 6), P(6, 2)], false);
+        Assert.True(CornerHelper.MakeLinePolylineCorner(m, P(2, 0), poly, P(6, 4)));
+        Assertions.Near(6, 0, m.P1);
+        Assertions.Near(6, 0, poly.Points[1]);
+
+        // The line through the origin at 5° meets the circle of radius 5 at 5° and 185°; the arc
+        // 0°..300° hit at 290° is nearer its end, yet that end is no crossing: its start goes back to 185°.
+        var u = CadPoint.Pole(5 * Math.PI / 180);
+        var pl = new PolylineParameter([u * -7, u * 7], false);
+        var arc = new OvalArcParameter(P(0, 0), 5, 1, 0, 0, 300);
+        Assert.True(CornerHelper.MakePolylineArcCorner(pl, u * -6, arc, At(P(0, 0), 5, 290)));
+        Assert.Equal(2, pl.Points.Count);
+        Assertions.Near(-7 * u.X, -7 * u.Y, pl.Points[0]);
+        Assertions.Near(-5 * u.X, -5 * u.Y, pl.Points[1]);
+        Assert.Equal((185.0, 115.0), (Math.Round(arc.StartAngle, 9), Math.Round(arc.SweepAngle, 9)));
+    }
+
+    [Fact]
     public void AnArcIsExtendedAtTheEndNearerTheNewPoint()
     {
         // The corner (4, 3) lies past the end of 0°..30°.

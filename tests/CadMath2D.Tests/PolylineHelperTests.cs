@@ -64,7 +64,7 @@ public class PolylineHelperTests
         Assert.Equal(3, near.Index);
         Assertions.Near(0, 1, near.P);
         Assert.Equal(1, near.Distance, 9);
-        var hit = PolylineHelper.GetNearCrossPointOnSegment(Square, true, P(1, 1), P(1, 0))!;
+        var hit = PolylineHelper.GetNearCrossPointOnSegment(Square, true, P(0.5, 1), P(1, 0))!;
         Assert.Equal(1, hit.Index);
         Assertions.Near(2, 1, hit.P);
         Assert.Equal(2, PolylineHelper.GetNearIndex(Square, P(3, 3)));

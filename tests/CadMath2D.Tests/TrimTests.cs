@@ -121,6 +121,23 @@ public class TrimTests
         Assert.Equal(2, r.Item1.Points.Count);
         Assertions.Near(0, 0, r.Item1.Points[0]);
         Assertions.Near(14, 0, r.Item1.Points[1]);
+        // Hit at (3, 0), the boundary x = -5 lies 8 along the start extension against 11 past the end.
+        var s = TrimHelper3.ExtendPolyline(new PolylineParameter([P(0, 0), P(10, 0)], false), P(3, 0), (a, b) => AtX(a, b, -5, 14))!;
+        Assert.Equal(0, s.Item2);
+        Assert.Equal(2, s.Item1.Points.Count);
+        Assertions.Near(-5, 0, s.Item1.Points[0]);
+        Assertions.Near(10, 0, s.Item1.Points[1]);
+    }
+
+    [Fact]
+    public void ExtendArcTakesNoEndMarkerForACrossing()
+    {
+        // Radius 5, 0°..300°, crossings at 5° and 185°: the hit at 290° is 105° past 185° and the
+        // arc's end is no crossing, so the start goes back to 185°.
+        var a = TrimHelper3.ExtendArc(new OvalArcParameter(P(0, 0), 5, 1, 0, 0, 300), CadPoint.Pole(5, 290 * Math.PI / 180),
+            o => [CadPoint.Pole(5, 5 * Math.PI / 180), CadPoint.Pole(5, 185 * Math.PI / 180)])!;
+        Assert.Equal(0, a.Item2);
+        Assert.Equal((185.0, 115.0), (Math.Round(a.Item1.StartAngle, 9), Math.Round(a.Item1.SweepAngle, 9)));
     }
 
     // J27
@@ -154,6 +171,14 @@ public class TrimTests
         Assertions.Near(1, Math.Sqrt(0.75), o.GetEndPoint());
 
         // The Bézier arch kept left of x = 1 ends at its top (1, 0.75).
+        // The clockwise arc from 90° back to 0° against x = 0.5: kept inside is 0°..60°, outside 60°..90°.
+        var cw = new OvalArcParameter(P(0, 0), 1, 1, 0, 90, -90);
+        List<CadPoint> right = [P(0.5, -2), P(2, -2), P(2, 2), P(0.5, 2)];
+        var cin = Assert.Single(ClippingHelper.ClipOvalArc(cw, false, right, false));
+        Assert.Equal((0.0, 60.0), (Math.Round(cin.StartAngle, 9), Math.Round(cin.SweepAngle, 9)));
+        var cout = Assert.Single(ClippingHelper.ClipOvalArc(cw, false, right, true));
+        Assert.Equal((60.0, 30.0), (Math.Round(cout.StartAngle, 9), Math.Round(cout.SweepAngle, 9)));
+
         var bz = ClippingHelper.ClipBezier([P(0, 0), P(0, 1), P(2, 1), P(2, 0)], [P(-1, -1), P(1, -1), P(1, 2), P(-1, 2)], false);
         var b = Assert.Single(bz);
         Assertions.Near(0, 0, b[0]);
