@@ -133,6 +133,7 @@ namespace CadMath2D
                         {
                             curPoly = xored[0];
                             polys[j] = xored[1];
+                            polys.AddRange(xored.Skip(2));
                             continue;
                         }
                     }

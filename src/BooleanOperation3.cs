@@ -682,7 +682,7 @@ namespace CadMath2D
             return -1;
         }
 
-        private static int SearchEdge(List<Edge> edges, int pos, CadPoint last, int countMask)
+        private static int SearchEdge(List<Edge> edges, int pos, CadPoint last, int countMask, Edge prev)
         {
             for (int i = 0; i < edges.Count; i++)
             {
@@ -697,7 +697,7 @@ namespace CadMath2D
             {
                 int index = (i + pos) % edges.Count;
                 Edge edge = edges[index];
-                if (edge.Count == -2)
+                if (edge.Count == -2 && !edge.IsEdgeEqualIgnoreDirection(prev))
                 {
                     if (CadPoint.PointEQ(edge.GetStartPoint(), last, PointDelta))
                     {
@@ -752,10 +752,10 @@ namespace CadMath2D
 
             while (true)
             {
-                index = SearchEdge(edges, index, last, countMask);
+                index = SearchEdge(edges, index, last, countMask, edge);
                 if (index == -1)
                 {
-                    return null;
+                    return new List<CadMath2D.Path.IPathElement>();
                 }
                 edge = edges[index];
                 if (edge is LineEdge nextLine)

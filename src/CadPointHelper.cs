@@ -112,7 +112,7 @@ namespace CadMath2D
             p2.Unit();
             // Acos of the dot product of the two unit vectors gives the unsigned angle in radians,
             // from 0 to π.
-            double cos = Math.Acos(CadPoint.Dot(p1, p2));
+            double cos = Math.Acos(Math.Clamp(CadPoint.Dot(p1, p2), -1d, 1d));
             return CadPoint.Cross(p1, p2) < 0 ? -cos : cos;
         }
 

@@ -207,7 +207,7 @@ namespace CadMath2D
             {
                 // フラグが立っているなら、最後にもらしたものと最初の2つを繋ぐ
                 var last1 = ret.Last();
-                last1.AddRange(ret[0]);
+                last1.AddRange(ret[0].Skip(1));
                 ret[0] = last1;
 
                 ret.RemoveAt(ret.Count - 1);

@@ -100,9 +100,16 @@ namespace CadMath2D
                     arc.P0, arc.Radius, arc.Flatness, arc.Angle)
                 .Select(x => x.P).ToArray();
 
-            // No crossing of the line with the circle means no corner can be made.
+            // No crossing of the line with the circle means no corner can be made; the line and
+            // the arc go back to the caller's frame unchanged.
             if (crossPointList1 == null || crossPointList1.Length == 0)
             {
+                arc.Angle = oArc.Angle;
+                arc.Flatness = oArc.Flatness;
+                arc.P0.Set(oArc.P0);
+                line.Offset(oArc.P0);
+                line.Scale(oArc.P0, 1, oArc.Flatness);
+                line.Rotate(oArc.P0, angle);
                 return false;
             }
 
@@ -167,9 +174,15 @@ namespace CadMath2D
                 CrossPointHelper.OvalOvalCross(
                     arc1.P0, arc1.Radius, arc1.Flatness, arc1.Angle,
                     arc2.P0, arc2.Radius, arc2.Flatness, arc2.Angle);
-            // No crossing of the two ellipses gives false.
+            // No crossing of the two ellipses gives false, with both arcs back as they were.
             if (crossPointList1.Count == 0)
             {
+                arc1.Flatness = arcOrg.Flatness;
+                arc1.Angle = arcOrg.Angle;
+                arc1.P0.Set(arcOrg.P0);
+                arc2.P0 += arcOrg.P0;
+                arc2.Scale(arcOrg.P0, 1, arcOrg.Flatness);
+                arc2.Rotate(arcOrg.P0, angle);
                 return false;
             }
 

@@ -643,7 +643,7 @@ namespace CadMath2D
                     if (hasInnerPoint == false)
                     {
                         var rect = new CadRect(p0, p2);
-                        var srcP = buffer[0];
+                        var srcP = buffer[buffer.Count - 1];
                         for (int j = 0; j < buffer.Count; j++)
                         {
                             var tgtP = buffer[j];

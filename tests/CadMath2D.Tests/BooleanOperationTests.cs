@@ -55,6 +55,9 @@ public class BooleanOperationTests
         // A 4 × 4 square, a 2 × 2 hole in it and a square apart: 12 + 1.
         var many = BooleanOperation2.DoXorOperation([Rect(0, 0, 4, 4), Rect(1, 1, 3, 3), Rect(10, 10, 11, 11)]);
         Assert.Equal(13, Area(many), 9);
+        // Two unit squares meeting at (1, 1), drawn as one outline, and a square apart: three pieces.
+        List<CadPoint> pinched = [P(1, 1), P(2, 1), P(2, 2), P(1, 2), P(1, 1), P(0, 1), P(0, 0), P(1, 0)];
+        Assert.Equal(3, Area(BooleanOperation2.DoXorOperation([pinched, Rect(5, 5, 6, 6)])), 9);
         Assert.Empty(BooleanOperation2.DoXorOperation([A, Rect(0, 0, 2, 2)]));
     }
 
@@ -71,6 +74,15 @@ public class BooleanOperationTests
         Assert.Equal(3, PathArea(BooleanOperation3.DoBooleanOperation(Path(A), Path(B), BooleanOperation3.Operation.Sub)), 6);
         Assert.Equal(3, PathArea(BooleanOperation3.DoBooleanOperation(Path(B), Path(A), BooleanOperation3.Operation.Sub)), 6);
         Assert.Equal(6, PathArea(BooleanOperation3.DoBooleanOperation(Path(A), Path(B), BooleanOperation3.Operation.Xor)), 6);
+    }
+
+    [Fact]
+    public void PathsSharingAnEdge()
+    {
+        // U lies in T and shares T's side x = 3 and part of its side x + y = 3: the union is T.
+        var t = Path([P(3, 0), P(3, 4), P(0, 3)]);
+        var u = Path([P(2, 1), P(3, 0), P(3, 4)]);
+        Assert.Equal(6, PathArea(BooleanOperation3.DoBooleanOperation(t, u, BooleanOperation3.Operation.Or)), 6);
     }
 
     [Theory]

@@ -18,6 +18,9 @@ public class CadPointHelperTests
         Assert.Equal(Math.PI / 4, CadPointHelper.GetAngle(p0, p1, p0, new CadPoint(1, 1)), 12);
         Assert.Equal(-Math.PI / 4, CadPointHelper.GetAngle(new CadPoint(1, 1), p0, p1, p0), 12);
         Assert.Equal(Math.PI / 2, CadPointHelper.GetAngle(new CadPoint(1, 1), new CadPoint(2, 1), new CadPoint(1, 3)), 12);
+        // Parallel and opposite directions, whose unit vectors' dot product rounds past ±1.
+        Assert.Equal(0, CadPointHelper.GetAngle(p0, new CadPoint(1, 5), p0, new CadPoint(2, 10)), 12);
+        Assert.Equal(Math.PI, Math.Abs(CadPointHelper.GetAngle(p0, new CadPoint(1, 5), p0, new CadPoint(-2, -10))), 12);
 
         Assert.True(CadPointHelper.PtInTriangle(p0, p1, new CadPoint(0, 4), new CadPoint(1, 1)));
         Assert.True(CadPointHelper.PtInTriangle(p0, new CadPoint(0, 4), p1, new CadPoint(1, 1)));

@@ -137,6 +137,25 @@ public class FilletCornerOffsetTests
     }
 
     [Fact]
+    public void ACornerThatCannotBeMadeLeavesTheShapesAsTheyWere()
+    {
+        // The ellipse of semi-axes 4 and 2 tilted by 30° about the origin meets neither y = 10 nor
+        // the circle of radius 3 about (20, 0).
+        var line = new LineParameter(0, 10, 1, 10);
+        var arc = new OvalArcParameter(P(0, 0), 4, 0.5, 30, 10, 60);
+        Assert.False(CornerHelper.MakeLineArcCorner(line, P(0.5, 10), arc, P(3, 2)));
+        Assertions.Near(0, 10, line.P0);
+        Assertions.Near(1, 10, line.P1);
+        Assert.Equal((0.0, 0.0, 0.5, 30.0), (arc.P0.X, arc.P0.Y, arc.Flatness, arc.Angle));
+
+        var arc2 = new OvalArcParameter(P(20, 0), 3, 1, 0, 90, 90);
+        Assert.False(CornerHelper.MakeArcArcCorner(arc, P(3, 2), arc2, P(20, 3)));
+        Assert.Equal((0.0, 0.0, 0.5, 30.0), (arc.P0.X, arc.P0.Y, arc.Flatness, arc.Angle));
+        Assertions.Near(20, 3, arc2.GetStartPoint());
+        Assertions.Near(17, 0, arc2.GetEndPoint());
+    }
+
+    [Fact]
     public void CornersOfATwoPointPolylinePastItsEnd()
     {
         var m = new LineParameter(0, 0, 4, 0);
