@@ -13,7 +13,6 @@ public class BooleanOperationTests
     // C shares part of A's bottom and top edges.
     static readonly List<CadPoint> C = Rect(1, 0, 3, 2);
 
-    // J28
     [Fact]
     public void PolygonBooleanOperations()
     {
@@ -42,7 +41,6 @@ public class BooleanOperationTests
         Assert.Equal(2, PolylineHelper.MeasureArea(and2), 9);
     }
 
-    // J29
     [Fact]
     public void PolygonBooleanOperationsAndXorOfMany()
     {
@@ -65,7 +63,6 @@ public class BooleanOperationTests
 
     static double PathArea(List<IPathElement> path) => Math.Abs(Assertions.SignedArea(path));
 
-    // J30
     [Fact]
     public void PathBooleanOperations()
     {

@@ -18,7 +18,6 @@ public class CircleHelperTests
 
     static void PassesThrough(CircleParameter c, CadPoint p) => Assert.Equal(c.Radius, (c.P0 - p).Hypot(), 6);
 
-    // J8
     [Fact]
     public void PointsAgainstCirclesOvalsAndArcs()
     {
@@ -66,7 +65,6 @@ public class CircleHelperTests
         Assert.Equal(-1, CircleHelper.GetNearArc([new(P(0, 0), 1, 0, 90)], P(-1, -1)));
     }
 
-    // J9
     [Fact]
     public void EditsArcsAndMakesArcPoints()
     {
@@ -106,7 +104,6 @@ public class CircleHelperTests
         Assertions.Near(0, 1, pts[1]);
     }
 
-    // J10
     [Fact]
     public void MakesCirclesAndArcsFromPoints()
     {
@@ -141,7 +138,6 @@ public class CircleHelperTests
         Assert.Equal([90.0, 90.0, 270.0, 270.0], arcs.Select(a => Math.Round(Math.Abs(a.SweepAngle), 6)).Order());
     }
 
-    // J11
     [Fact]
     public void TangentCirclesToLinesCirclesAndPoints()
     {
@@ -205,7 +201,6 @@ public class CircleHelperTests
         foreach (var c in r) { TouchesLine(c, a, b); TouchesCircle(c, P(3, 4), 1); PassesThrough(c, P(0, 2)); }
     }
 
-    // J12
     [Fact]
     public void TangentLinesAndPoints()
     {

@@ -24,7 +24,6 @@ public class CrossPointHelperTests
     static void AssertPoints(IEnumerable<CrossPoint> actual, double precision, params CadPoint[] expected) =>
         AssertPoints(actual.Select(c => c.P), precision, expected);
 
-    // J13
     [Fact]
     public void CrossingsOfLinesPolylinesCirclesAndOvals()
     {
@@ -92,7 +91,6 @@ public class CrossPointHelperTests
         AssertPoints(OvalOvalCross(P(0, 0), 1, 1, 0, P(0, -1.5), 2, 0.5, 0), 1e-6, P(x, y), P(-x, y));
     }
 
-    // J14
     [Fact]
     public void CrossingsWithSplinesAndBeziers()
     {
@@ -134,7 +132,6 @@ public class CrossPointHelperTests
         AssertPoints(GetSplineBezierCrossPoint([P(-1, 0.5), P(3, 0.5)], 0.5, false, Arch), 1e-3, P(ArchX, 0.5), P(2 - ArchX, 0.5));
     }
 
-    // J15
     [Fact]
     public void CrossingsWithPaths()
     {
@@ -172,7 +169,6 @@ public class CrossPointHelperTests
         AssertPoints(GetLinePathCrossPoint(P(-1, 1), P(1, 1), square), 1e-9, P(0, 1), P(2, 1));
     }
 
-    // J33
     [Fact]
     public void CardinalSplines()
     {

@@ -11,7 +11,6 @@ public class CurveTests
 
     static CadPoint Mid(IReadOnlyList<CadPoint> b, int i = 0) => Beziers.GetBezier3Point(b[i], b[i + 1], b[i + 2], b[i + 3], 0.5);
 
-    // J31
     [Fact]
     public void BezierCurves()
     {
@@ -60,7 +59,6 @@ public class CurveTests
         Assert.Equal(4, BezierHelper.GetConvexBezier3Curves(Arch[0], Arch[1], Arch[2], Arch[3]).Count);
     }
 
-    // J32
     [Fact]
     public void ArcsAndCirclesToBeziers()
     {

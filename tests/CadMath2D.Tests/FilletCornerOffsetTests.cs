@@ -10,7 +10,6 @@ public class FilletCornerOffsetTests
 
     static double Deg(double x, double y) => CadMath.RadToDeg360(Math.Atan2(y, x));
 
-    // J20
     [Fact]
     public void FilletsBetweenLinesAndArcs()
     {
@@ -62,7 +61,6 @@ public class FilletCornerOffsetTests
         Assert.Equal(2 * (Deg(4, -Math.Sqrt(20)) - 270), f.SweepAngle, 4);
     }
 
-    // J21
     [Fact]
     public void Chamfers()
     {
@@ -85,7 +83,6 @@ public class FilletCornerOffsetTests
         Assert.Null(ChamferHelper.MakeChamfer(new LineParameter(0, 0, 1, 0), new LineParameter(0, 1, 1, 1), P(1, 1)));
     }
 
-    // J22
     [Fact]
     public void Corners()
     {
@@ -217,7 +214,6 @@ public class FilletCornerOffsetTests
         Assertions.Near(4, 3, a1.GetEndPoint());
     }
 
-    // J23
     [Fact]
     public void Offsets()
     {

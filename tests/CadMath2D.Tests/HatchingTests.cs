@@ -11,7 +11,6 @@ public class HatchingTests
 
     static double Length(IEnumerable<LineParameter> lines) => lines.Sum(l => (l.P1 - l.P0).Hypot());
 
-    // J34
     [Fact]
     public void HatchesWithParallelLines()
     {
@@ -30,7 +29,6 @@ public class HatchingTests
         Assert.Equal(4 + 2 + 2 + 4, Length(vertical), 9);
     }
 
-    // J35
     [Fact]
     public void HatchesWithALinePattern()
     {

@@ -5,7 +5,6 @@ namespace CadMath2D.Tests;
 
 public class PathTests
 {
-    // J37
     [Fact]
     public void BuildsPaths()
     {
@@ -84,7 +83,6 @@ public class PathTests
         Assert.False(bad.IsValid());
     }
 
-    // J38
     [Fact]
     public void ConvertsPaths()
     {
@@ -124,7 +122,6 @@ public class PathTests
         public bool OnEnd(CadPoint current, CadPoint start, bool isClosed) { Log.Add($"E{current.X}>{start.X}{(isClosed ? "c" : "")}"); return true; }
     }
 
-    // J39
     [Fact]
     public void QueriesPaths()
     {

@@ -6,7 +6,6 @@ public class PolylineHelperTests
     static readonly List<CadPoint> L = [P(0, 0), P(10, 0), P(10, 4), P(4, 4), P(4, 10), P(0, 10)];
     static readonly List<CadPoint> Square = [P(0, 0), P(2, 0), P(2, 2), P(0, 2)];
 
-    // J16
     [Fact]
     public void PolygonMeasuresAndShape()
     {
@@ -42,7 +41,6 @@ public class PolylineHelperTests
         Assert.Equal([0, 1, 2], seen);
     }
 
-    // J17
     [Fact]
     public void PointsAgainstPolylines()
     {
@@ -70,7 +68,6 @@ public class PolylineHelperTests
         Assert.Equal(2, PolylineHelper.GetNearIndex(Square, P(3, 3)));
     }
 
-    // J18
     [Fact]
     public void EditsPolylines()
     {
@@ -121,7 +118,6 @@ public class PolylineHelperTests
         Assert.Equal(3, atEnd.Count);
     }
 
-    // J19
     [Fact]
     public void Triangulates()
     {

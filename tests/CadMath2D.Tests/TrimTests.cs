@@ -8,7 +8,6 @@ public class TrimTests
     static IReadOnlyList<CadPoint> AtX(CadPoint a, CadPoint b, params double[] xs) =>
         xs.Select(x => CrossPointHelper.GetCrossPoint(a, b, P(x, 0), P(x, 1))).Where(c => c.Flag != CrossPointHelper.CrossPointFlag.None).Select(c => c.P).ToList();
 
-    // J24
     [Fact]
     public void EnvelopeByRectTrimsLinesAtTheirCrossingsInsideTheRectangle()
     {
@@ -31,7 +30,6 @@ public class TrimTests
         Assert.Contains(pieces, x => CadPoint.PointEQ(x.P0, P(5, 2)) && CadPoint.PointEQ(x.P1, P(5, 5)));
     }
 
-    // J25
     [Fact]
     public void SplitsFiguresAtTheCrossingsAroundTheHit()
     {
@@ -86,7 +84,6 @@ public class TrimTests
         Assert.Equal((0.0, 90.0), (Math.Round(rest.StartAngle, 9), Math.Round(rest.SweepAngle, 9)));
     }
 
-    // J26
     [Fact]
     public void ExtendsFiguresToABoundary()
     {
@@ -140,7 +137,6 @@ public class TrimTests
         Assert.Equal((185.0, 115.0), (Math.Round(a.Item1.StartAngle, 9), Math.Round(a.Item1.SweepAngle, 9)));
     }
 
-    // J27
     [Fact]
     public void ClipsByAPolygon()
     {
