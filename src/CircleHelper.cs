@@ -80,7 +80,7 @@ public static class CircleHelper {
   public static ArcParameter? CombineOverlapArcs(CadPoint p1, double r1, double start1, double sweep1, CadPoint p2, double r2, double start2, double sweep2, bool excludeEndPoints) {
     if (CadPoint.PointEQ(p1, p2) == false || CadMath.FloatEQ(r1, r2) == false) return null;
     if (double.IsNaN(sweep1) || double.IsNaN(sweep2)) return new ArcParameter(p1, r1, 0, double.NaN);
-    var swaped = CadMath.NormalizeArcAngle(ref start1, ref sweep1);
+    var reversed = CadMath.NormalizeArcAngle(ref start1, ref sweep1);
     CadMath.NormalizeArcAngle(ref start2, ref sweep2);
     var end1 = CadMath.NormalizeAngle360(start1 + sweep1);
     var end2 = CadMath.NormalizeAngle360(start2 + sweep2);
@@ -88,22 +88,22 @@ public static class CircleHelper {
       if (CadMath.FloatEQ(end1, start2)) {
         var s = sweep1 + sweep2;
         if (CadMath.FloatGE(s, 360)) return CreateCombinedArc(p1, r1, 0, double.NaN, false);
-        return CreateCombinedArc(p1, r1, start1, s, swaped);
+        return CreateCombinedArc(p1, r1, start1, s, reversed);
       } else if (CadMath.FloatEQ(end2, start1)) {
         var s = sweep1 + sweep2;
         if (CadMath.FloatGE(s, 360)) return CreateCombinedArc(p1, r1, 0, double.NaN, false);
-        return CreateCombinedArc(p1, r1, start2, s, swaped);
+        return CreateCombinedArc(p1, r1, start2, s, reversed);
       }
     }
     var t = CombineArcs(start1, sweep1, start2, sweep2);
-    if (t.sweep != 0) return CreateCombinedArc(p1, r1, t.start, t.sweep, swaped);
+    if (t.sweep != 0) return CreateCombinedArc(p1, r1, t.start, t.sweep, reversed);
     var t2 = CombineArcs(start2, sweep2, start1, sweep1);
-    if (t2.sweep != 0) return CreateCombinedArc(p1, r1, t2.start, t2.sweep, swaped);
+    if (t2.sweep != 0) return CreateCombinedArc(p1, r1, t2.start, t2.sweep, reversed);
     return null;
   }
   public static int[] CombineOverlapArcs(List<ArcParameter> arcs, bool excludeEndPoints) {
-    var swaped = new int[arcs.Count];
-    for(int i = 0; i < swaped.Length; i++) swaped[i] = -1;
+    var mergedWith = new int[arcs.Count];
+    for(int i = 0; i < mergedWith.Length; i++) mergedWith[i] = -1;
     for (int i = 0; i < arcs.Count - 1; i++) {
       var a1 = arcs[i];
       if (a1 != null) {
@@ -118,18 +118,18 @@ public static class CircleHelper {
                 a1 = combine;
                 arcs[j] = null!;
                 m = true;
-                swaped[j] = i;
+                mergedWith[j] = i;
               }
             }
           }
         } while (m);
         if (arcs[i] != a1) {
           arcs[i] = a1;
-          swaped[i] = i;
+          mergedWith[i] = i;
         }
       }
     }
-    return swaped;
+    return mergedWith;
   }
   /// <summary>楕円の最近点とその距離を取得</summary>
   public static Tuple<CadPoint, double>? GetNearPointOnCircle(CadPoint p0, double radius, double flatness, double angleDeg, CadPoint p) {
@@ -188,8 +188,8 @@ public static class CircleHelper {
     var q = double.MaxValue;
     while (q > divError && div < maxDiv) {
       ++div;
-      var dhtdeg = CadMath.HalfPI / div;
-      q = radius * (1 - System.Math.Cos(dhtdeg * 0.5));
+      var stepRad = CadMath.HalfPI / div;
+      q = radius * (1 - System.Math.Cos(stepRad * 0.5));
     }
     return div;
   }
@@ -275,22 +275,17 @@ public static class CircleHelper {
     center.RotateM90();
     var e = p1 - center;
     var f = p2 - center;
-    var g = p3 - center;
     double start = e.GetAngle360();
     double c1 = f.GetAngle360();
     double h = a.GetAngle();
-    a.Rotate(-h);
     c.Rotate(-h);
-    double ss;
     double ds;
     if (c.Y < 0) {
-      ss = start;
       ds = -CadMath.NormalizeAngle360(start - c1 + 360);
     } else {
-      ss = start;
       ds = CadMath.NormalizeAngle360(c1 - start + 360);
     }
-    return new ArcParameter(center, (p1 - center).Hypot(), ss, ds);
+    return new ArcParameter(center, (p1 - center).Hypot(), start, ds);
   }
   /// <summary>指定した半径の円弧で2点を通る円を求める</summary>
   public static ArcParameter[] CreateArcFrom2PAndRadius(CadPoint p0, CadPoint p1, double radius) {
@@ -311,20 +306,19 @@ public static class CircleHelper {
     h.Rotate(CadMath.HalfPI);
     var p2 = h + (p0 + p1) / 2;
     var p3 = -h + (p0 + p1) / 2;
-    double d = c.GetAngle();
-    double center1 = (p0 - p2).GetAngle360();
+    double p2c = (p0 - p2).GetAngle360();
     double p2m = (p1 - p2).GetAngle360();
     double p3c = (p0 - p3).GetAngle360();
     double p3m = (p1 - p3).GetAngle360();
-    var d1 = -CadMath.NormalizeAngle360(center1 - p2m + 360);
-    var d2 = CadMath.NormalizeAngle360(p2m - center1 + 360);
+    var d1 = -CadMath.NormalizeAngle360(p2c - p2m + 360);
+    var d2 = CadMath.NormalizeAngle360(p2m - p2c + 360);
     var d3 = -CadMath.NormalizeAngle360(p3c - p3m + 360);
     var d4 = CadMath.NormalizeAngle360(p3m - p3c + 360);
     return new ArcParameter[] {
-        new ArcParameter(h + (p0 + p1) / 2, radius, center1, d1),
+        new ArcParameter(h + (p0 + p1) / 2, radius, p2c, d1),
         new ArcParameter(-h + (p0 + p1) / 2, radius, p3c, d4),
         new ArcParameter(-h + (p0 + p1) / 2, radius, p3c, d3),
-        new ArcParameter(h + (p0 + p1) / 2, radius, center1, d2),
+        new ArcParameter(h + (p0 + p1) / 2, radius, p2c, d2),
       };
   }
   /// <summary>直線(p11, p12)と(p21, p22)への接線の円を求める</summary>
@@ -472,7 +466,7 @@ public static class CircleHelper {
     var c2 = center2 - org;
     var angle = c2.GetAngle();
     c2.Rotate(-angle);
-    SolveTangentiaCircleCircleCircle(cs, radius1, c2.X, radius2, radius);
+    SolveTangentialCircleCircleCircle(cs, radius1, c2.X, radius2, radius);
     if (CadMath.FloatEQ(radius1 + radius2, System.Math.Abs(c2.X))) {
       var c = new CircleParameter { Radius = radius };
       c.P0.Set(radius1 - radius, 0);
@@ -481,9 +475,9 @@ public static class CircleHelper {
       c.P0.Set(radius1 + radius, 0);
       cs.Add(c);
     } else {
-      SolveTangentiaCircleCircleCircle(cs, -radius1, c2.X, radius2, radius);
-      SolveTangentiaCircleCircleCircle(cs, radius1, c2.X, -radius2, radius);
-      SolveTangentiaCircleCircleCircle(cs, -radius1, c2.X, -radius2, radius);
+      SolveTangentialCircleCircleCircle(cs, -radius1, c2.X, radius2, radius);
+      SolveTangentialCircleCircleCircle(cs, radius1, c2.X, -radius2, radius);
+      SolveTangentialCircleCircleCircle(cs, -radius1, c2.X, -radius2, radius);
     }
     foreach (var c in cs) {
       c.P0.Rotate(angle);
@@ -502,8 +496,8 @@ public static class CircleHelper {
     var pos = set_pos.Copy();
     pos -= org;
     pos.Rotate(-angle);
-    SolveTangentiaCircleCircleCircle(cs, radius1, c2.X, radius2, pos.X, pos.Y);
-    SolveTangentiaCircleCircleCircle(cs, -radius1, c2.X, radius2, pos.X, pos.Y);
+    SolveTangentialCircleCircleCircle(cs, radius1, c2.X, radius2, pos.X, pos.Y);
+    SolveTangentialCircleCircleCircle(cs, -radius1, c2.X, radius2, pos.X, pos.Y);
     foreach (var c in cs) {
       c.P0.Rotate(angle);
       c.P0 = c.P0 + org;
@@ -693,8 +687,8 @@ public static class CircleHelper {
     var lp = TranslatePoint(center, flatness, angleDeg, anchor, false);
     var len = lp.Hypot();
     if (CadMath.FloatGE(len, radius)) {
-      var cosGima = radius / len;
-      var pt = new CadPoint(radius * cosGima, radius * System.Math.Sqrt(1 - cosGima * cosGima));
+      var cosGamma = radius / len;
+      var pt = new CadPoint(radius * cosGamma, radius * System.Math.Sqrt(1 - cosGamma * cosGamma));
       var pt1 = new CadPoint(pt.X, -pt.Y);
       pt.Rotate(lp.GetAngle());
       pt1.Rotate(lp.GetAngle());
@@ -813,7 +807,7 @@ public static class CircleHelper {
     }
   }
   /// <summary>接線計算: 円・中心(0,0)・半径r1, 円2・中心(x2,0)・半径r2に対して接する半径rの円を求める</summary>
-  private static void SolveTangentiaCircleCircleCircle(List<CircleParameter> circles, double r1, double x2, double r2, double r) {
+  private static void SolveTangentialCircleCircleCircle(List<CircleParameter> circles, double r1, double x2, double r2, double r) {
     var a = 2.0 * x2;
     if (CadMath.FloatEQ(a, 0)) return;
     var r10 = r1 * r1;
@@ -834,12 +828,12 @@ public static class CircleHelper {
     }
   }
   /// <summary>接線計算: 円・中心(0,0)・半径r1, 円2・中心(x2,0)・半径r2に接し点(x0,y0)を通る円を求める</summary>
-  private static void SolveTangentiaCircleCircleCircle(List<CircleParameter> circles, double r1, double x2, double r2, double x0, double y0) {
+  private static void SolveTangentialCircleCircleCircle(List<CircleParameter> circles, double r1, double x2, double r2, double x0, double y0) {
     var A = -2 * x2 * y0;
     var E = -2 * x2;
     if (CadMath.FloatEQ(A, 0) || CadMath.FloatEQ(E, 0)) return;
     var r1r1 = r1 * r1;
-    var r10 = r2 * r2;
+    var r2r2 = r2 * r2;
     var r1r10 = r1r1 * r1r1;
     var x00 = x0 * x0;
     var y00 = y0 * y0;
@@ -848,11 +842,11 @@ public static class CircleHelper {
     var y0000 = y00 * y00;
     var x20 = x2 * x2;
     var rr = r1 - r2;
-    var rrr0r1 = r1r1 - r10;
-    var xxrr0 = x20 - r10;
+    var rrr0r1 = r1r1 - r2r2;
+    var xxrr0 = x20 - r2r2;
     var C = -4 * rr * rr * (y00 + x00) + 4 * x2 * (y00 * x2 + r1 * (2 * x0 * rr - x2 * r1));
-    var B = 4 * y00 * (rr * (x0 * x2 - r1r1 + r10) + r2 * x20) + 4 * x00 * (r1 * (-r1 * rr + (-2 * x20 + r10)) + r2 * xxrr0) + 4 * x2 * (x000 * rr + r1 * (x0 * (r1 * (2 * r1 - r2) + xxrr0) - x2 * r1r1));
-    var D = x2 * (-x2 * (y0000 + x0000 + r1r10) + 2 * x0 * (r1r1 + xxrr0) * (x00 + r1r1)) + y00 * (x2 * (2 * x0 * (-x2 * x0 + r1r1 + xxrr0) + x2 * (2 * r10 - x20)) - rrr0r1 * rrr0r1) + x00 * (r1r1 * (-r1r1 - 4 * x20 + 2 * r10) - xxrr0 * xxrr0);
+    var B = 4 * y00 * (rr * (x0 * x2 - r1r1 + r2r2) + r2 * x20) + 4 * x00 * (r1 * (-r1 * rr + (-2 * x20 + r2r2)) + r2 * xxrr0) + 4 * x2 * (x000 * rr + r1 * (x0 * (r1 * (2 * r1 - r2) + xxrr0) - x2 * r1r1));
+    var D = x2 * (-x2 * (y0000 + x0000 + r1r10) + 2 * x0 * (r1r1 + xxrr0) * (x00 + r1r1)) + y00 * (x2 * (2 * x0 * (-x2 * x0 + r1r1 + xxrr0) + x2 * (2 * r2r2 - x20)) - rrr0r1 * rrr0r1) + x00 * (r1r1 * (-r1r1 - 4 * x20 + 2 * r2r2) - xxrr0 * xxrr0);
     var ys = Solvers.QuadEq(C, B, D);
     if (ys.Length == 0) return;
     for (int i = 0; i < ys.Length; i++) {
@@ -890,25 +884,25 @@ public static class CircleHelper {
   }
   /// <summary>接線計算: 直線y=y3, 原点の円・半径r1, 円2・位置(x2,y2)・半径r2に接する円を求める</summary>
   private static List<(double x, double y, double v)> ContactPoint(double y3, double r1, double x2, double y2, double r2) {
-    var rr = r1 * r1;
-    var r0 = r2 * r2;
+    var rr1 = r1 * r1;
+    var rr2 = r2 * r2;
     var xx2 = x2 * x2;
     var yy2 = y2 * y2;
     var yy3 = y3 * y3;
-    var A = 4 * rr + (8 * y2 - 8 * r2) * r1 + 4 * yy2 - 8 * r2 * y2 + 4 * r0;
-    var B = (4 * rr + (4 * y2 - 4 * r2) * r1 + (-4 * xx2 + 4 * yy2 - 8 * y3 * y2 - 4 * r0)) * r1 + (4 * y2 - 4 * r2 - 8 * y3) * xx2 + (4 * y2 + (-4 * r2 - 8 * y3)) * yy2 + ((-4 * r2 + 8 * y3) * y2 + 4 * r0) * r2;
-    var C = (rr + (-2 * xx2 + 2 * yy2 - 4 * y3 * y2 - 2 * r0)) * rr + (xx2 + (2 * yy2 - 4 * y3 * y2 - 2 * r0 + 4 * yy3)) * xx2 + (-4 * y3 * y2 + (yy2 + (-2 * r0 + 4 * yy3))) * yy2 + (4 * y3 * y2 + r0) * r0;
+    var A = 4 * rr1 + (8 * y2 - 8 * r2) * r1 + 4 * yy2 - 8 * r2 * y2 + 4 * rr2;
+    var B = (4 * rr1 + (4 * y2 - 4 * r2) * r1 + (-4 * xx2 + 4 * yy2 - 8 * y3 * y2 - 4 * rr2)) * r1 + (4 * y2 - 4 * r2 - 8 * y3) * xx2 + (4 * y2 + (-4 * r2 - 8 * y3)) * yy2 + ((-4 * r2 + 8 * y3) * y2 + 4 * rr2) * r2;
+    var C = (rr1 + (-2 * xx2 + 2 * yy2 - 4 * y3 * y2 - 2 * rr2)) * rr1 + (xx2 + (2 * yy2 - 4 * y3 * y2 - 2 * rr2 + 4 * yy3)) * xx2 + (-4 * y3 * y2 + (yy2 + (-2 * rr2 + 4 * yy3))) * yy2 + (4 * y3 * y2 + rr2) * rr2;
     var rs = new List<(double x, double y, double v)>();
     foreach (var r in Solvers.QuadEq(A, B, C)) {
       if (CadMath.FloatLE(r, 0)) continue;
       if (CadMath.FloatEQ(x2, 0)) {
         var y = -r + y3;
-        foreach (var x in Solvers.QuadEq(1, 0, -2 * (r1 + y3) * r - rr + yy3)) {
+        foreach (var x in Solvers.QuadEq(1, 0, -2 * (r1 + y3) * r - rr1 + yy3)) {
           rs.Add((x, y, r));
         }
       } else {
         var y = -r + y3;
-        var x = (2 * r * (r1 + y2 - r2) + rr + xx2 + yy2 - 2 * y3 * y2 - r0) / (2 * x2);
+        var x = (2 * r * (r1 + y2 - r2) + rr1 + xx2 + yy2 - 2 * y3 * y2 - rr2) / (2 * x2);
         rs.Add((x, y, r));
       }
     }
@@ -1035,8 +1029,8 @@ public static class CircleHelper {
     }
     return count;
   }
-  private static ArcParameter CreateCombinedArc(CadPoint p, double r, double start, double sweep, bool swaped) {
-    if (double.IsNaN(sweep) || swaped == false) return new ArcParameter(p, r, start, sweep);
+  private static ArcParameter CreateCombinedArc(CadPoint p, double r, double start, double sweep, bool reversed) {
+    if (double.IsNaN(sweep) || reversed == false) return new ArcParameter(p, r, start, sweep);
     return new ArcParameter(p, r, CadMath.NormalizeAngle360(start + sweep), -sweep);
   }
   private static (double start, double sweep) CombineArcs(double start1, double sweep1, double start2, double sweep2) {

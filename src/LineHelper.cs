@@ -209,9 +209,9 @@ namespace CadMath2D
 		{
 			// Each entry is -1 when the line is untouched, i for a line at i that absorbed others,
 			// or the index of the line it was merged into.
-			var temporarySolution = new int[lines.Count];	// どの線と統合されたか記憶
-			for (int i = 0; i < temporarySolution.Length; ++i) {
-				temporarySolution[i] = -1;
+			var mergedWith = new int[lines.Count];	// どの線と統合されたか記憶
+			for (int i = 0; i < mergedWith.Length; ++i) {
+				mergedWith[i] = -1;
 			}
 
 			// 0～Count-1 まで画面上の線との重なり判定
@@ -241,7 +241,7 @@ namespace CadMath2D
 							line1 = extended;
 							lines[j] = null;
 							found = true;
-							temporarySolution[j] = i;
+							mergedWith[j] = i;
 						}
 					}
 				}
@@ -254,10 +254,10 @@ namespace CadMath2D
 				// means at least one merge; the list is updated in place.
 				if (!ReferenceEquals(lines[i], line1)) {
 					lines[i] = line1;
-					temporarySolution[i] = i;
+					mergedWith[i] = i;
 				}
 			}
-			return temporarySolution;
+			return mergedWith;
 		}
 
 	}

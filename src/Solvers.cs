@@ -4,7 +4,7 @@ using DotNetMatrix;
 namespace CadMath2D;
 
 /// <summary>
-/// Collection of equation sovler.
+/// Collection of equation solvers.
 /// </summary>
 public static class Solvers
 {
@@ -37,9 +37,8 @@ public static class Solvers
         }
 
         d = Math.Sqrt(d);
-        var b2 = b1 < 0 ? -0.5 * (b1 - d) : -0.5 * (b1 + d);
-        var s1 = b2;
-        var s2 = c1 / b2;
+        var s1 = b1 < 0 ? -0.5 * (b1 - d) : -0.5 * (b1 + d);
+        var s2 = c1 / s1;
 
         return s1 > s2 ? [s2, s1] : [s1, s2];
     }
@@ -90,59 +89,59 @@ public static class Solvers
     /// Solve  a[0] x^n + a[1] x^(n-1) + ... + a[n] = 0
     /// </summary>
     /// <param name="a">Polynomial coefficients, highest degree first</param>
-    /// <returns>Sovled values included complex.</returns>
+    /// <returns>Solved values included complex.</returns>
     public static Complex[] SolveEq(double[] a)
     {
         var n1 = a.Length;
-        double[] v2 = [];
+        double[] coeffs = [];
 
         // Skip leading zero coefficients
         for (var i = 0; i < n1; i++)
         {
             if (CadMath.FloatEQ(a[i], 0)) continue;
-            v2 = new double[n1-i];
-            for (var j = i; j < n1; j++) v2[j-i] = a[j];
+            coeffs = new double[n1-i];
+            for (var j = i; j < n1; j++) coeffs[j-i] = a[j];
             break;
         }
 
-        if (v2.Length < 2)
+        if (coeffs.Length < 2)
         {
             return [];
         }
-        if (v2.Length == 2)
+        if (coeffs.Length == 2)
         {
-            if (CadMath.FloatEQ(v2[0], 0))
+            if (CadMath.FloatEQ(coeffs[0], 0))
             {
                 return [];
             }
 
-            return [new(-v2[1] / v2[0], 0)];
+            return [new(-coeffs[1] / coeffs[0], 0)];
         }
 
-        if (v2.Length == 3)
+        if (coeffs.Length == 3)
         {
-            return QuadEqC(v2[0], v2[1], v2[2]);
+            return QuadEqC(coeffs[0], coeffs[1], coeffs[2]);
         }
 
-        var g = new GeneralMatrix(v2.Length-1, v2.Length-1, 0.0);
-        for (var j = 1; j < v2.Length; j++)
+        var g = new GeneralMatrix(coeffs.Length-1, coeffs.Length-1, 0.0);
+        for (var j = 1; j < coeffs.Length; j++)
         {
-            g.SetElement(0, j-1, -v2[j]/v2[0]);
+            g.SetElement(0, j-1, -coeffs[j]/coeffs[0]);
         }
 
-        for (var j = 0; j < v2.Length-2; j++)
+        for (var j = 0; j < coeffs.Length-2; j++)
         {
             g.SetElement(j+1, j, 1.0);
         }
 
-        var v3 = g.Eigen();
-        Complex[] v4 = new Complex[v3.RealEigenvalues.Length];
-        for (var j = 0; j < v4.Length; j++)
+        var eigen = g.Eigen();
+        Complex[] roots = new Complex[eigen.RealEigenvalues.Length];
+        for (var j = 0; j < roots.Length; j++)
         {
-            v4[j] = new(v3.RealEigenvalues[j], v3.ImagEigenvalues[j]);
+            roots[j] = new(eigen.RealEigenvalues[j], eigen.ImagEigenvalues[j]);
         }
 
-        return v4;
+        return roots;
     }
 
     /// <summary>
@@ -163,19 +162,19 @@ public static class Solvers
 
         for (;n > 0; n--)
         {
-            var v1 = 0.0;
+            var fx = 0.0;
             for (var i = 0; i <= n2; i++)
             {
-                v1 = v1 * d + a[i];
+                fx = fx * d + a[i];
             }
 
-            var v3 = 0.0;
+            var dfx = 0.0;
             for (var i = 0; i < n2; i++)
             {
-                v3 = v3 * d + (double)(n2-i) * a[i];
+                dfx = dfx * d + (n2-i) * a[i];
             }
 
-            re = d - v1 / v3;
+            re = d - fx / dfx;
             if (CadMath.FloatEQ(d, re, epsilon))
             {
                 break;
@@ -224,13 +223,13 @@ public static class Solvers
                 }
             }
 
-            var v1 = d.Inverse()*f1;
+            var delta = d.Inverse()*f1;
 
-            x1 = x1.Subtract(v1);
+            x1 = x1.Subtract(delta);
             var flag = true;
             for (var i = 0; i < len; i++)
             {
-                flag = flag && CadMath.FloatEQ(v1.GetElement(i, 0), 0, epsilon);
+                flag = flag && CadMath.FloatEQ(delta.GetElement(i, 0), 0, epsilon);
             }
 
             if (flag)
