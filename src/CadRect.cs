@@ -365,11 +365,11 @@ namespace CadMath2D
             lt.Rotate(p0, rad);
             CadPoint rt = this.TopRight();
             rt.Rotate(p0, rad);
-            CadPoint lb = this.BottomRight();
-            lb.Rotate(p0, rad);
-            CadPoint rb = this.BottomLeft();
+            CadPoint rb = this.BottomRight();
             rb.Rotate(p0, rad);
-            return new CadRect(lt, rt, lb, rb);
+            CadPoint lb = this.BottomLeft();
+            lb.Rotate(p0, rad);
+            return new CadRect(lt, rt, rb, lb);
         }
 
         /// <summary>

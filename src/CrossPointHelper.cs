@@ -148,7 +148,7 @@ public static class CrossPointHelper
         return new PerpPoint(q0*t + p0, isOnLine);
     }
 
-    private const double CrossPointBezierLengthDelte = 0.25;
+    private const double CrossPointBezierLengthDelta = 0.25;
 
     /// <summary>
     /// Get the cross points between a line and a polyline.
@@ -320,13 +320,11 @@ public static class CrossPointHelper
         if(poly1.Count < 2 || poly2.Count < 2)
             return ret;
 
-        IReadOnlyList<CadPoint> pts1 = poly1;
-        IReadOnlyList<CadPoint> pts2 = poly2;
         if(isPolyClosed1)
         {
-            pts1.EnumPoints(true, (p11, p12, i1) =>
+            poly1.EnumPoints(true, (p11, p12, i1) =>
        {
-           var cps = GetLinePolylineCrossPoint(p11, p12, pts2, isPolyClosed2);
+           var cps = GetLinePolylineCrossPoint(p11, p12, poly2, isPolyClosed2);
            foreach(var cp in cps)
            {
                if(cp.Flag.HasFlag(CrossPointFlag.OnLine1))
@@ -341,10 +339,10 @@ public static class CrossPointHelper
         }
         else
         {
-            var n1 = pts1.Count;
-            pts1.EnumPoints(false, (p11, p12, i1) =>
+            var n1 = poly1.Count;
+            poly1.EnumPoints(false, (p11, p12, i1) =>
              {
-                 var cps = GetLinePolylineCrossPoint(p11, p12, pts2, isPolyClosed2);
+                 var cps = GetLinePolylineCrossPoint(p11, p12, poly2, isPolyClosed2);
 
                  //0 -> n-2 までのラインセグメントを抽出
                  foreach(var cp in cps)
@@ -716,34 +714,34 @@ public static class CrossPointHelper
 
         var isClosed1 = CadPoint.PointEQ(bz1[0], bz1[n1 - 1]);
         var isClosed2 = CadPoint.PointEQ(bz2[0], bz2[n2 - 1]);
-        for(var i1 = 0; i1 < n2 - 3; i1 += 3)
+        for(var i2 = 0; i2 < n2 - 3; i2 += 3)
         {
-            var bp10 = bz2[i1];
-            var bp11 = bz2[i1 + 1];
-            var bp12 = bz2[i1 + 2];
-            var bp13 = bz2[i1 + 3];
-            var ext1 = BezierHelper.GetBezier3Extent(bp10, bp11, bp12, bp13);
-            for(var i2 = 0; i2 < n1 - 3; i2 += 3)
+            var bp20 = bz2[i2];
+            var bp21 = bz2[i2 + 1];
+            var bp22 = bz2[i2 + 2];
+            var bp23 = bz2[i2 + 3];
+            var ext2 = BezierHelper.GetBezier3Extent(bp20, bp21, bp22, bp23);
+            for(var i1 = 0; i1 < n1 - 3; i1 += 3)
             {
-                var bp20 = bz1[i2];
-                var bp21 = bz1[i2 + 1];
-                var bp22 = bz1[i2 + 2];
-                var bp23 = bz1[i2 + 3];
-                var ext2 = BezierHelper.GetBezier3Extent(bp20, bp21, bp22, bp23);
+                var bp10 = bz1[i1];
+                var bp11 = bz1[i1 + 1];
+                var bp12 = bz1[i1 + 2];
+                var bp13 = bz1[i1 + 3];
+                var ext1 = BezierHelper.GetBezier3Extent(bp10, bp11, bp12, bp13);
 
                 //大きな領域で交差しているか調べてから 再帰を始める
-                if(ext1.IsIntersect(ext2))
+                if(ext2.IsIntersect(ext1))
                 {
                     crossParas.Clear();
-                    var count = GetBeziersCrossPoints(bp20, bp21, bp22, bp23, bp10, bp11, bp12, bp13, crossParas, 0);
+                    var count = GetBeziersCrossPoints(bp10, bp11, bp12, bp13, bp20, bp21, bp22, bp23, crossParas, 0);
                     if(count <= 9)  //交点が10以上検出した場合は同じ位置を返す
                     {
                         foreach(var p in crossParas)
                         {
                             //連続部分の交点を除外
-                            if((i2 != 0 || isClosed1) && CadPoint.PointEQ(bp20, p))
+                            if((i1 != 0 || isClosed1) && CadPoint.PointEQ(bp10, p))
                                 continue;
-                            if((i1 != 0 || isClosed2) && CadPoint.PointEQ(bp10, p))
+                            if((i2 != 0 || isClosed2) && CadPoint.PointEQ(bp20, p))
                                 continue;
                             ret.Add(new CrossPoint(p, CrossPointFlag.OnLine1And2));
                         }
@@ -911,7 +909,6 @@ public static class CrossPointHelper
     public static List<CrossPoint> GetPolylinePathCrossPoint(IReadOnlyList<CadPoint> polyline, bool isClosed, IReadOnlyList<IPathElement> pathElements)
     {
         var cps = new List<CrossPoint>();
-        _ = polyline.Count;
         pathElements.WalkPath(null,
                                (p01, p02) =>
                                {
@@ -1253,8 +1250,8 @@ public static class CrossPointHelper
         if(!ext1.IsIntersect(ext2))
             return count;
 
-        if(ext1.Width() < CrossPointBezierLengthDelte && ext1.Height() < CrossPointBezierLengthDelte &&
-            ext2.Width() < CrossPointBezierLengthDelte && ext2.Height() < CrossPointBezierLengthDelte)
+        if(ext1.Width() < CrossPointBezierLengthDelta && ext1.Height() < CrossPointBezierLengthDelta &&
+            ext2.Width() < CrossPointBezierLengthDelta && ext2.Height() < CrossPointBezierLengthDelta)
         {
             var bps1 = new CadPoint[] { p20, Beziers.GetBezier3Point(p20, p21, p22, p23, 0.25),
                                           Beziers.GetBezier3Point(p20, p21, p22, p23, 0.5), Beziers.GetBezier3Point(p20, p21, p22, p23, 0.75), p23 };
@@ -1321,12 +1318,12 @@ public static class CrossPointHelper
         var b2 = (p3.Y - p1.Y) * tension;
 
         var c1 = p1.X - p2.X;
-        var rootA = 2.0 * c1 + a1 + b1;
-        var rootB = -3.0 * c1 - 2.0 * a1 - b1;
+        var cx3 = 2.0 * c1 + a1 + b1;
+        var cx2 = -3.0 * c1 - 2.0 * a1 - b1;
 
         var c2 = p1.Y - p2.Y;
-        var rootC = 2.0 * c2 + a2 + b2;
-        var rootD = -3.0 * c2 - 2.0 * a2 - b2;
+        var cy3 = 2.0 * c2 + a2 + b2;
+        var cy2 = -3.0 * c2 - 2.0 * a2 - b2;
 
         var px = p1.X;
         var py = p1.Y;
@@ -1334,11 +1331,11 @@ public static class CrossPointHelper
         // Coefficients for t^6, t^5, ..., t^0
         double[] coeffs = new double[]
         {
-            rootA*rootA + rootC*rootC,
-            2.0*rootB*rootA + 2.0*rootD*rootC,
-            2.0*a1*rootA + rootB*rootB + 2.0*a2*rootC + rootD*rootD,
-            2.0*px*rootA + 2.0*a1*rootB + 2.0*py*rootC + 2.0*a2*rootD,
-            2.0*px*rootB + 2.0*py*rootD + a1*a1 + a2*a2,
+            cx3*cx3 + cy3*cy3,
+            2.0*cx2*cx3 + 2.0*cy2*cy3,
+            2.0*a1*cx3 + cx2*cx2 + 2.0*a2*cy3 + cy2*cy2,
+            2.0*px*cx3 + 2.0*a1*cx2 + 2.0*py*cy3 + 2.0*a2*cy2,
+            2.0*px*cx2 + 2.0*py*cy2 + a1*a1 + a2*a2,
             2.0*px*a1 + 2.0*py*a2,
             px*px + py*py - 1.0
         };

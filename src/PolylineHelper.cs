@@ -241,7 +241,7 @@ namespace CadMath2D
                     break;
                 case "bottom":
                     {
-                        var d = (Math.PI / 2) - (Math.PI / n);
+                        var d = CadMath.HalfPI - (Math.PI / n);
                         var p1 = CadPoint.Pole(p0, (radius / 2) / Math.Cos(d), 1, d + angle);
 
                         var r = (radius / 2) / Math.Cos(d);
@@ -1153,7 +1153,7 @@ namespace CadMath2D
             int cnt = buffer.Count;
             for (int i = 0; i < cnt; i++)
             {
-                var p0 = buffer[((i - i) - 1 + cnt) % cnt];
+                var p0 = buffer[cnt - 1];
                 var p1 = buffer[i];
                 var p2 = buffer[(i + 1) % cnt];
 

@@ -53,7 +53,7 @@ namespace CadMath2D.Curves
         public static CadRect GetBezier3Extent(CadPoint p0, CadPoint p1, CadPoint p2, CadPoint p3)
         {
             var rect = new CadRect(p0, p3);
-            SpredBezier3Extent(rect, p0, p1, p2, p3);
+            SpreadBezier3Extent(rect, p0, p1, p2, p3);
             return rect;
         }
 
@@ -74,7 +74,7 @@ namespace CadMath2D.Curves
             var rect = new CadRect(points[0], points[points.Count - 1]);
             for (var i = 0; i < c - 3; i += 3)
             {
-                SpredBezier3Extent(rect, points[i], points[i + 1], points[i + 2], points[i + 3]);
+                SpreadBezier3Extent(rect, points[i], points[i + 1], points[i + 2], points[i + 3]);
                 rect.Spread(points[i]);
             }
             return rect;
@@ -269,7 +269,7 @@ namespace CadMath2D.Curves
             }
         }
 
-        private static void SpredBezier3Extent(CadRect r, CadPoint p0, CadPoint p1, CadPoint p2, CadPoint p3)
+        private static void SpreadBezier3Extent(CadRect r, CadPoint p0, CadPoint p1, CadPoint p2, CadPoint p3)
         {
             var a = p1 - p0;
             var b = p2 - p0;

@@ -205,7 +205,7 @@ public static class CurveConverter
         double major = radius;
         double minor = radius * flatness;
         var stack = new Stack<(double, double)>();
-        stack.Push((0, Math.PI / 2));
+        stack.Push((0, CadMath.HalfPI));
         CadPoint p0a = new CadPoint();
         while (stack.Count > 0)
         {
@@ -221,11 +221,11 @@ public static class CurveConverter
                 throw new ArithmeticException("ApproximateEllipseByArcs() : Not found cross point of tangent lines");
             var pic = PolylineHelper.GetIncenterPoint(p1, p2, ret.P);
 
-            var nert = CircleHelper.GetNearPointOnCircle(p0a, radius, flatness, 0, pic);
-            if (nert == null)
+            var near = CircleHelper.GetNearPointOnCircle(p0a, radius, flatness, 0, pic);
+            if (near == null)
                 throw new ArithmeticException("ApproximateEllipseByArcs() : GetNearPointOnCircle() return null");
-            var rert = nert.Item2;
-            if (rert > epsilon)
+            var dist = near.Item2;
+            if (dist > epsilon)
             {
                 var tm = (t1 + t2) / 2;
                 stack.Push((tm, t2));
@@ -399,7 +399,6 @@ public static class CurveConverter
                     }
                 }
                 SplitAndPushBezier3(stack, pp, 0.5);
-                continue;
             }
         }
         return ret;
