@@ -365,7 +365,7 @@ namespace CadMath2D
             bool clipOut)
         {
             // 交差パラメータ群を取得
-            var paraList = new List<(int index, double[] tm)>();
+            var paraList = new List<(int index, double[] tList)>();
             // Each cubic segment starting at index gets its sorted, merged crossing parameters,
             // always including 0 and 1.
             Beziers.EnumBezier3Points(
@@ -430,9 +430,9 @@ namespace CadMath2D
                 var bp3 = bezierSrc[src1.index + 3];
 
                 var t0 = 0.0;
-                for (int j = 1; j < src1.tm.Length; j++)
+                for (int j = 1; j < src1.tList.Length; j++)
                 {
-                    var t1 = src1.tm[j];
+                    var t1 = src1.tList[j];
 
                     // t0とt1の中点での位置の、ポリゴン内外の判定
                     var tm = (t0 + t1) / 2.0;
@@ -465,7 +465,7 @@ namespace CadMath2D
                     }
 
                     // t1～1の線分上に線分群をつなげて次のクリップ対象にする
-                    if (j < src1.tm.Length - 1)
+                    if (j < src1.tList.Length - 1)
                     {
                         // As in ClipPolyline, the parameters ahead are rescaled onto the rest of
                         // the curve, and a t1 at 1 with parameters left throws instead of dividing
@@ -476,9 +476,9 @@ namespace CadMath2D
                             throw new ArithmeticException("ClipBezier(): could not be calculated.");
                         }
 
-                        for (int k = j; k < src1.tm.Length - 1; k++)
+                        for (int k = j; k < src1.tList.Length - 1; k++)
                         {
-                            src1.tm[k] = (src1.tm[k] - t1) / t11;
+                            src1.tList[k] = (src1.tList[k] - t1) / t11;
                         }
 
                         // The second half of the split becomes the curve for the next span.
@@ -575,14 +575,14 @@ namespace CadMath2D
         private static bool IsValidPoint(IReadOnlyList<CadPoint> poly, CadPoint p, bool clipOut)
         {
             // clipOut true keeps points outside the polygon; false keeps points inside.
-            var p1 = PolylineHelper.PointInPolygon(poly, p);
+            var inside = PolylineHelper.PointInPolygon(poly, p);
             if (clipOut)
             {
-                return !p1;
+                return !inside;
             }
             else
             {
-                return p1;
+                return inside;
             }
         }
     }

@@ -459,7 +459,7 @@ namespace CadMath2D
             var ch = CircleHelper.TranslatePoint(arc.P0, arc.Flatness, arc.Angle, hit, false);
             var ck = new Complex(ch.X, ch.Y);
 
-            var pb = CircleHelper.TranslatePoint(arc.P0, arc.Flatness, arc.Angle, pa[0], false);
+            var pc = CircleHelper.TranslatePoint(arc.P0, arc.Flatness, arc.Angle, pa[0], false);
             // Keeps the candidate with the smallest angle to the hit in either direction. Dividing
             // by ck measures the angle from the hit, and 360 − diff1 covers the clockwise side.
             foreach (var p in pa)
@@ -471,17 +471,15 @@ namespace CadMath2D
                 if (diff1 < diff)
                 {
                     diff = diff1;
-                    pb = p1;
+                    pc = p1;
                 }
 
                 if (360 - diff1 < diff)
                 {
                     diff = 360 - diff1;
-                    pb = p1;
+                    pc = p1;
                 }
             }
-
-            var pc = pb;
 
             var a0k = new Complex(a0.X, a0.Y);
             var amk = new Complex(am.X, am.Y);
@@ -520,13 +518,13 @@ namespace CadMath2D
                 am = pc;
             }
 
-            var angle1 = CadMath.NormalizeAngle360(CadMath.RadToDeg(a0.GetAngle()));
-            var sweepAngle1 = CadMath.NormalizeAngle360(CadMath.RadToDeg(am.GetAngle()));
+            var startAngle = CadMath.NormalizeAngle360(CadMath.RadToDeg(a0.GetAngle()));
+            var endAngle = CadMath.NormalizeAngle360(CadMath.RadToDeg(am.GetAngle()));
 
-            arc.StartAngle = angle1;
+            arc.StartAngle = startAngle;
             // The sweep is the counterclockwise angle from the new start to the new end; start 350
             // and end 90 give 100.
-            arc.SweepAngle = CadMath.NormalizeAngle360(sweepAngle1 - angle1 + 360);
+            arc.SweepAngle = CadMath.NormalizeAngle360(endAngle - startAngle + 360);
 
             // The corner is returned mapped back out of the arc's frame.
             return CircleHelper.TranslatePoint(

@@ -166,7 +166,7 @@ namespace CadMath2D
 			bool isFront = !CadMath.FloatGT(CadPoint.Dot(p01 - hpLine, line.P0 - hpLine), 0.0); // <= 0 + 誤差
 
 			// 残す部分が円弧の始点終点に位置するかどうか
-			double startOfHopePoint = CadMath.NormalizeAngle360(((hpArc - arc.P0).GetAngle360() - arc.StartAngle));
+			double startOfHpArc = CadMath.NormalizeAngle360(((hpArc - arc.P0).GetAngle360() - arc.StartAngle));
 			// Both angles are measured counterclockwise from the arc's start and normalized to
 			// 0–360, so a value beyond the sweep lies outside the arc.
 			double startOfHitPoint = CadMath.NormalizeAngle360(((p01 - arc.P0).GetAngle360() - arc.StartAngle));
@@ -178,10 +178,10 @@ namespace CadMath2D
 			// the kept point comes before the crossing.
 			if (CadMath.FloatLT(CadMath.NormalizeAngle360(arc.SweepAngle), startOfHitPoint)) {
 				// 線の交点と残したい場所がまたがっている場所があるとき
-				isSweep = CadMath.FloatLT(startOfHitPoint - startOfHopePoint, 360.0 - (startOfHitPoint - startOfHopePoint));
+				isSweep = CadMath.FloatLT(startOfHitPoint - startOfHpArc, 360.0 - (startOfHitPoint - startOfHpArc));
 			} else {
 				// 交点と残したい場所の角度差が交点より小さいとき
-				isSweep = CadMath.FloatLT(startOfHopePoint, startOfHitPoint);
+				isSweep = CadMath.FloatLT(startOfHpArc, startOfHitPoint);
 			}
 
 			// 垂線と円が接する点
@@ -190,7 +190,7 @@ namespace CadMath2D
 			// Each candidate is scored by the arc-length gap between its arc contact and the kept
 			// arc point, both measured from the same arc end, plus the distance from its line
 			// contact to the kept line point; the lowest score wins, and the first one wins ties.
-			double minDiffAngle = double.MaxValue;
+			double minDiff = double.MaxValue;
 			for (int i = 0; i < candidates.Count; ++i) {
 				// 垂線接点の円弧線分(切るとこだけ)と線分の交点を求める
 				// 2次方程式を作ればいいだけだが、点の方向キーポイントを丁寧に絞れば、繰り返し計算の精度が悪い状態に答えをいれなくて済む
@@ -207,8 +207,8 @@ namespace CadMath2D
 
 				// 合計で比較
 				double allDiff = Math.Abs(distance0 - distance1) + distance2;
-				if (allDiff < minDiffAngle) {
-					minDiffAngle = allDiff;
+				if (allDiff < minDiff) {
+					minDiff = allDiff;
 					index = i;
 				}
 			}
@@ -309,17 +309,17 @@ namespace CadMath2D
 		//		arc に対する線の交点とfilletArcの中心に近い円弧上の点の座標を求める
 		//		filletP0 : フィレットの半径ゼロの時の中心
 		//---------------------------------------------------------------------
-		private static (CadPoint OnArc0, CadPoint OnArcPerp) GetArcLineContactPoint(CadPoint filletP0, ArcParameter arc, LineParameter line)
+		private static (CadPoint OnArc, CadPoint OnLine) GetArcLineContactPoint(CadPoint filletP0, ArcParameter arc, LineParameter line)
 		{
 			// フィレット円生成位置から円弧への角度方向にある円弧上の点
-			CadPoint hitOnArc0 = (filletP0 - arc.P0).UnitPoint() * arc.Radius + arc.P0;
+			CadPoint onArc = (filletP0 - arc.P0).UnitPoint() * arc.Radius + arc.P0;
 			// 垂線交点は、filletP0 から線へ下ろした垂線の足
-			CadPoint hitOnArcPerp = CrossPointHelper.GetPerpPoint(line.P0, line.P1, filletP0).P;
+			CadPoint onLine = CrossPointHelper.GetPerpPoint(line.P0, line.P1, filletP0).P;
 
 			// The arc contact is the point on the arc's circle in the direction of filletP0 from
 			// the arc center, which is the tangent point for both external and internal tangency;
 			// the line contact is the foot of the perpendicular from filletP0.
-			return (hitOnArc0, hitOnArcPerp);
+			return (onArc, onLine);
 		}
 
 
@@ -424,19 +424,19 @@ namespace CadMath2D
 				return new ArcParameter();
 			}
 
-			// org holds the fillet's tangent directions at the two contacts (each radius vector
-			// turned by 90°), and arcOrg holds the polar angles of the contacts.
-			CadPoint[] org = new CadPoint[2];
-			double[] arcOrg = new double[2];
+			// tangents hold the fillet's tangent directions at the two contacts (each radius vector
+			// turned by 90°), and contactAngles holds the polar angles of the contacts.
+			CadPoint[] tangents = new CadPoint[2];
+			double[] contactAngles = new double[2];
 			for (int i = 0; i < 2; ++i) {
-				org[i] = fillet[i] - filletArc.P0;
-				arcOrg[i] = org[i].GetAngle360();
-				org[i].Rotate90();
+				tangents[i] = fillet[i] - filletArc.P0;
+				contactAngles[i] = tangents[i].GetAngle360();
+				tangents[i].Rotate90();
 			}
 
 			// 角度が決まらない値、最初に見つかった角度を渡して負の時と正の時で角度設定位置を変える
-			double filletArc1 = arcOrg[0];
-			double filletArc2 = arcOrg[1];
+			double filletStart = contactAngles[0];
+			double filletEnd = contactAngles[1];
 
 			// Where a trimmed arc's start or end coincides with a contact, the sign of the dot
 			// product between the fillet tangent there and the arc's tangent at that end decides
@@ -451,26 +451,26 @@ namespace CadMath2D
 
 				for (int j = 0; j < 2; ++j) {
 					if (CadPoint.PointEQ(fillet[j], startPoint)) {
-						if (CadPoint.Dot(org[j], dirStart) < 0.0) {
-							filletArc1 = arcOrg[j];
+						if (CadPoint.Dot(tangents[j], dirStart) < 0.0) {
+							filletStart = contactAngles[j];
 						} else {
-							filletArc2 = arcOrg[j];
+							filletEnd = contactAngles[j];
 						}
 					}
 					if (CadPoint.PointEQ(fillet[j], endPoint)) {
-						if (CadPoint.Dot(org[j], dirEnd) < 0.0) {
-							filletArc2 = arcOrg[j];
+						if (CadPoint.Dot(tangents[j], dirEnd) < 0.0) {
+							filletEnd = contactAngles[j];
 						} else {
-							filletArc1 = arcOrg[j];
+							filletStart = contactAngles[j];
 						}
 					}
 				}
 			}
 
-			filletArc.StartAngle = filletArc1;
+			filletArc.StartAngle = filletStart;
 			// Adding 360 before normalizing keeps the sweep in 0–360 when the end angle is below
 			// the start.
-			filletArc.SweepAngle = CadMath.NormalizeAngle360(filletArc2 - filletArc1 + 360.0);
+			filletArc.SweepAngle = CadMath.NormalizeAngle360(filletEnd - filletStart + 360.0);
 
 			// 半径0が指定されていたら、カーソルの近い方の円を残して
 			// それ以外を切る
@@ -573,7 +573,7 @@ namespace CadMath2D
 			double sine0 = Math.Abs(pp.Y / pp.Hypot());
 			double cos0 = Math.Abs(pp.X / pp.Hypot());
 
-			var harv = new CadPoint(
+			var upperTangent = new CadPoint(
 				-radius * sine0,
 				radius * cos0) + center;
 
@@ -594,9 +594,9 @@ namespace CadMath2D
 				Radius = radius
 			};
 
-			harv.Rotate(angle);
-			resultArcParam.StartAngle = (harv - center).GetAngle360();
-			// The fillet runs counterclockwise from the upper tangent point harv through 180°
+			upperTangent.Rotate(angle);
+			resultArcParam.StartAngle = (upperTangent - center).GetAngle360();
+			// The fillet runs counterclockwise from the upper tangent point through 180°
 			// minus the full angle between the lines, e.g. 90° for perpendicular lines.
 			resultArcParam.SweepAngle = CadMath.RadToDeg(Math.PI - 2.0 * Math.Asin(sine0));
 

@@ -144,7 +144,7 @@ public static class TrimHelper
 
                 var s2 = ss[j];
                 var cp = LineParameter.GetCrossPoint(s1, s2);
-                if (cp.Flag == 0) continue;
+                if (cp.Flag == CrossPointHelper.CrossPointFlag.None) continue;
                 cps.Add(cp.P);
             }
 
@@ -155,7 +155,6 @@ public static class TrimHelper
             if (cps.Count == 0)
             {
                 // No cross point.
-                cps.Clear();
                 cptList.Add(new(TerminalType.None, s1.P0, s1.P1, cps));
                 continue;
             }

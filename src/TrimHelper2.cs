@@ -347,14 +347,14 @@ public static class TrimHelper2 {
             result.Select = src.Copy();
             return result;
         }
-        double d12 = ConvertAngle(hitPoint, src, 0);
+        double hitAngle = ConvertAngle(hitPoint, src, 0);
         foreach (var p in cpp) {
-            cps.Add((ConvertAngle(p, src, d12), VertexFlag.Cross));
+            cps.Add((ConvertAngle(p, src, hitAngle), VertexFlag.Cross));
         }
         cps.Sort((a, b) => Math.Sign(a.Item1 - b.Item1));
 
-        result.Select = CreateArc(src.P0, src.Radius, src.Flatness, src.Angle, cps[^1].Item1+d12, 360 -  (cps[^1].Item1 - cps[0].Item1), false)!;
-        var result2 = CreateArc(src.P0, src.Radius, src.Flatness, src.Angle, cps[0].Item1 + d12, cps[^1].Item1 - cps[0].Item1, false);
+        result.Select = CreateArc(src.P0, src.Radius, src.Flatness, src.Angle, cps[^1].Item1+hitAngle, 360 -  (cps[^1].Item1 - cps[0].Item1), false)!;
+        var result2 = CreateArc(src.P0, src.Radius, src.Flatness, src.Angle, cps[0].Item1 + hitAngle, cps[^1].Item1 - cps[0].Item1, false);
         if (result2 != null) {
             result.RemainList.Add(result2);
         }
@@ -366,7 +366,7 @@ public static class TrimHelper2 {
             double r = CadMath.DegToRad(src.Angle);
             p.Offset(-src.P0);
             p.Rotate(-r);
-            p.Magnify(1 * src.Flatness, 1);
+            p.Magnify(src.Flatness, 1);
             return CadMath.NormalizeAngle360(CadMath.RadToDeg(p.GetAngle()) - hitAngle);
         }
     }
@@ -429,7 +429,7 @@ public static class TrimHelper2 {
             double r = CadMath.DegToRad(src.Angle);
             p.Offset(-src.P0);
             p.Rotate(-r);
-            p.Magnify(1 * src.Flatness, 1);
+            p.Magnify(src.Flatness, 1);
             return CadMath.NormalizeAngle360(CadMath.RadToDeg(p.GetAngle()) - a0);
         }
     }

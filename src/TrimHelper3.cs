@@ -63,30 +63,30 @@ public static class TrimHelper3
     cps.Add((sindex, dis, VertexFlag.Hit));
     cps.Sort((a, b) =>
     {
-      return (a.Item1 + da(a.Item2)).CompareTo(b.Item1 + da(b.Item2));
+      return (a.Item1 + a.Item2).CompareTo(b.Item1 + b.Item2);
     });
 
     var hitIndex = cps.FindIndex(x => x.Item3 == VertexFlag.Hit);
-    var diss = double.MaxValue;
-    var disp = double.MaxValue;
+    var distPrev = double.MaxValue;
+    var distNext = double.MaxValue;
     if (hitIndex > 0) {
-      diss = (sp - points[sindex]).Hypot();
+      distPrev = (sp - points[sindex]).Hypot();
       var prev = cps[hitIndex - 1];
       for (var i = prev.Item1; i < sindex; i++)
-        diss += (points[i] - points[i + 1]).Hypot();
-      diss -= prev.Item2 * (points[prev.Item1 + 1] - points[prev.Item1]).Hypot();
+        distPrev += (points[i] - points[i + 1]).Hypot();
+      distPrev -= prev.Item2 * (points[prev.Item1 + 1] - points[prev.Item1]).Hypot();
     }
     if (hitIndex < cps.Count - 1) {
-      disp = (sp - points[sindex + 1]).Hypot();
+      distNext = (sp - points[sindex + 1]).Hypot();
       var next = cps[hitIndex + 1];
       for (var i = sindex + 1; i < next.Item1 + 1; i++)
-        disp += (points[i] - points[i + 1]).Hypot();
-      disp -= (1 - next.Item2) * (points[next.Item1 + 1] - points[next.Item1]).Hypot();
+        distNext += (points[i] - points[i + 1]).Hypot();
+      distNext -= (1 - next.Item2) * (points[next.Item1 + 1] - points[next.Item1]).Hypot();
     }
 
     var ret = new Parameters.PolylineParameter();
     int resultIndex;
-    if (disp < diss) {
+    if (distNext < distPrev) {
       var item1 = cps[hitIndex + 1];
       for (var i = 0; i <= item1.Item1; i++)
         ret.Points.Add(points[i].Copy());
@@ -113,33 +113,33 @@ public static class TrimHelper3
     if (crosses.Count == 0)
       return null;
 
-    var n = src.Copy();
-    var f = n.Normalize();
+    var arc = src.Copy();
+    var reversed = arc.Normalize();
     var angles = new List<(double, VertexFlag)>();
     foreach (var p in crosses) {
       var temp = p.Copy();
-      var theta = CadMath.DegToRad(n.Angle);
-      temp.Offset(-n.P0);
+      var theta = CadMath.DegToRad(arc.Angle);
+      temp.Offset(-arc.P0);
       temp.Rotate(-theta);
-      temp.Magnify(1.0 * n.Flatness, 1.0);
-      var cr = CadMath.NormalizeAngle360(CadMath.RadToDeg(temp.GetAngle()) - n.StartAngle);
+      temp.Magnify(arc.Flatness, 1.0);
+      var cr = CadMath.NormalizeAngle360(CadMath.RadToDeg(temp.GetAngle()) - arc.StartAngle);
       angles.Add((cr, VertexFlag.Cross));
     }
 
     var temp1 = hit.Copy();
     {
-      var theta = CadMath.DegToRad(n.Angle);
-      temp1.Offset(-n.P0);
+      var theta = CadMath.DegToRad(arc.Angle);
+      temp1.Offset(-arc.P0);
       temp1.Rotate(-theta);
-      temp1.Magnify(1.0 * n.Flatness, 1.0);
+      temp1.Magnify(arc.Flatness, 1.0);
     }
-    var an = CadMath.NormalizeAngle360(CadMath.RadToDeg(temp1.GetAngle()) - n.StartAngle);
-    angles.Add((an, VertexFlag.Hit));
+    var hitAngle = CadMath.NormalizeAngle360(CadMath.RadToDeg(temp1.GetAngle()) - arc.StartAngle);
+    angles.Add((hitAngle, VertexFlag.Hit));
     angles.Sort((a, b) =>
     {
       return Math.Sign(a.Item1 - b.Item1);
     });
-    if (angles[angles.Count - 1].Item1 > n.SweepAngle)
+    if (angles[angles.Count - 1].Item1 > arc.SweepAngle)
       angles.Insert(0, (angles[angles.Count - 1].Item1 - 360, VertexFlag.Cross));
 
     angles.Insert(0, (-360, VertexFlag.Vertex));
@@ -148,26 +148,21 @@ public static class TrimHelper3
     if (hitIndex < 0)
       return null;
 
-    var prevDif = an - angles[hitIndex - 1].Item1;
+    var prevDif = hitAngle - angles[hitIndex - 1].Item1;
     int ret;
-    if (angles[hitIndex + 1].Item2 != VertexFlag.Vertex && angles[hitIndex + 1].Item1 - an < prevDif) {
-      n.SweepAngle = CadMath.NormalizeAngle360(angles[hitIndex + 1].Item1);
+    if (angles[hitIndex + 1].Item2 != VertexFlag.Vertex && angles[hitIndex + 1].Item1 - hitAngle < prevDif) {
+      arc.SweepAngle = CadMath.NormalizeAngle360(angles[hitIndex + 1].Item1);
       ret = 1;
     } else {
-      n.StartAngle = CadMath.NormalizeAngle360(n.StartAngle + angles[hitIndex - 1].Item1);
-      n.SweepAngle = CadMath.NormalizeAngle360(n.SweepAngle - angles[hitIndex - 1].Item1);
+      arc.StartAngle = CadMath.NormalizeAngle360(arc.StartAngle + angles[hitIndex - 1].Item1);
+      arc.SweepAngle = CadMath.NormalizeAngle360(arc.SweepAngle - angles[hitIndex - 1].Item1);
       ret = 0;
     }
-    if (f) {
-      n.StartAngle = CadMath.NormalizeAngle360(n.StartAngle + n.SweepAngle);
-      n.SweepAngle = -n.SweepAngle;
+    if (reversed) {
+      arc.StartAngle = CadMath.NormalizeAngle360(arc.StartAngle + arc.SweepAngle);
+      arc.SweepAngle = -arc.SweepAngle;
       ret = ret == 0 ? 1 : 0;
     }
-    return new Tuple<Parameters.OvalArcParameter, int>(n, ret);
-  }
-
-  internal static double da(double t)
-  {
-    return t;
+    return new Tuple<Parameters.OvalArcParameter, int>(arc, ret);
   }
 }

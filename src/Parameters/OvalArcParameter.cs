@@ -91,10 +91,10 @@ namespace CadMath2D.Parameters
             }
 
             P0.Magnify(p0, mx, my);
-            var No = OvalParameter.Scale(Radius, Flatness, Angle, mx, my);
-            Radius = No.Radius;
-            Flatness = No.Flatness;
-            Angle = No.Angle;
+            var scaled = OvalParameter.Scale(Radius, Flatness, Angle, mx, my);
+            Radius = scaled.Radius;
+            Flatness = scaled.Flatness;
+            Angle = scaled.Angle;
 
             var th3 = CadMath.DegToRad(Angle);
             foreach (var p in line)
@@ -129,10 +129,10 @@ namespace CadMath2D.Parameters
                 p.Rotate(th0);
                 p.Set(mtxA * p);
             }
-            var No = OvalParameter.TransformOval(Radius, Flatness, Angle, mtxA);
-            Radius = No.Radius;
-            Flatness = No.Flatness;
-            Angle = No.Angle;
+            var transformed = OvalParameter.TransformOval(Radius, Flatness, Angle, mtxA);
+            Radius = transformed.Radius;
+            Flatness = transformed.Flatness;
+            Angle = transformed.Angle;
             Normalize();
 
             var th3 = CadMath.DegToRad(Angle);

@@ -89,10 +89,10 @@ namespace CadMath2D.Parameters
         public void Scale(CadPoint p0, double mx, double my)
         {
             P0.Magnify(p0, mx, my);
-            var No = Scale(Radius, Flatness, Angle, mx, my);
-            Radius = No.Radius;
-            Flatness = No.Flatness;
-            Angle = No.Angle;
+            var scaled = Scale(Radius, Flatness, Angle, mx, my);
+            Radius = scaled.Radius;
+            Flatness = scaled.Flatness;
+            Angle = scaled.Angle;
         }
 
         /// <summary>
@@ -107,10 +107,10 @@ namespace CadMath2D.Parameters
             {
                 throw new ArithmeticException("OvalParameter.Transform : Matrix2D can not invert");
             }
-            var No = TransformOval(Radius, Flatness, Angle, mtxA);
-            Radius = No.Radius;
-            Flatness = No.Flatness;
-            Angle = No.Angle;
+            var transformed = TransformOval(Radius, Flatness, Angle, mtxA);
+            Radius = transformed.Radius;
+            Flatness = transformed.Flatness;
+            Angle = transformed.Angle;
             Normalize();
         }
 
@@ -131,8 +131,8 @@ namespace CadMath2D.Parameters
             }
             var minv = m.InvertedMatrix();  //逆行列
             //----
-            var a = (double)1;  //長軸半径
-            var b = (double)flatness; // 短軸半径
+            var a = 1.0;  //長軸半径
+            var b = flatness; // 短軸半径
             var th1 = -CadMath.DegToRad(angleDeg); //回転角[radian]
             var cth = Math.Cos(th1);
             var sth = Math.Sin(th1);
