@@ -25,15 +25,15 @@ public static class BooleanOperation
 		if (edge0.Count < 3 || edge1.Count < 3) {
 			return new List<List<CadPoint>>();
 		}
-		var splic0 = GetSplitedEdges(edge0, edge1);
-		var splic1 = GetSplitedEdges(edge1, edge0);
-		RemoveInvalidEdge(splic0);
-		RemoveInvalidEdge(splic1);
-		if (splic0.Count < 3 || splic1.Count < 3) {
+		var splited0 = GetSplitedEdges(edge0, edge1);
+		var splited1 = GetSplitedEdges(edge1, edge0);
+		RemoveInvalidEdge(splited0);
+		RemoveInvalidEdge(splited1);
+		if (splited0.Count < 3 || splited1.Count < 3) {
 			return new List<List<CadPoint>>();
 		}
-		var marked0 = CopyEdges(splic0);
-		var marked1 = CopyEdges(splic1);
+		var marked0 = CopyEdges(splited0);
+		var marked1 = CopyEdges(splited1);
 		var r0 = CadRect.GetBounds(c0);
 		var r1 = CadRect.GetBounds(c1);
 		MarkContainEdge(marked0, c1, r1);
@@ -83,10 +83,10 @@ public static class BooleanOperation
 			r.Add(result);
 		}
 		while (r.Count > 1) {
-			var n2 = -1;
-			var n = -1;
-			var m = -1;
-			var m2 = -1;
+			var polyB = -1;
+			var indexA = -1;
+			var polyA = -1;
+			var indexB = -1;
 			var dist = double.MaxValue;
 			for (int i = 0; i < r.Count; i++) {
 				var p = r[i];
@@ -106,33 +106,33 @@ public static class BooleanOperation
 								var d = (q - q2).Hypot();
 								if (d < dist) {
 									dist = d;
-									n2 = k;
-									m = i;
-									m2 = l;
-									n = j;
+									polyB = k;
+									polyA = i;
+									indexB = l;
+									indexA = j;
 								}
 							}
 						}
 					}
 				}
 			}
-			if (n2 < 0) {
+			if (polyB < 0) {
 				break;
 			}
 			var newR = new List<CadPoint>();
-			var pol = r[n2];
+			var pol = r[polyB];
 			for (int i = 0; i < pol.Count; i++) {
-				newR.Add(pol[(i + m2) % pol.Count]);
+				newR.Add(pol[(i + indexB) % pol.Count]);
 			}
-			newR.Add(pol[m2]);
-			pol = r[m];
+			newR.Add(pol[indexB]);
+			pol = r[polyA];
 			for (int i = 0; i < pol.Count; i++) {
-				newR.Add(pol[(i + n) % pol.Count]);
+				newR.Add(pol[(i + indexA) % pol.Count]);
 			}
-			newR.Add(pol[n]);
+			newR.Add(pol[indexA]);
 			PolylineHelper.Degenerate(newR, false, false);
-			r[n2] = newR;
-			r[m] = null;
+			r[polyB] = newR;
+			r[polyA] = null;
 		}
 		polygonList0.Clear();
 		foreach (var pol in r) {
@@ -262,11 +262,11 @@ public static class BooleanOperation
 
 	static void CheckSameEdge(IReadOnlyList<Edge> edges1, IReadOnlyList<Edge> edges2)
 	{
-		foreach (var pred in edges2) {
+		foreach (var other in edges2) {
 			foreach (var edge in edges1) {
-				if (edge.IsEdgeEqualIgnoreDirection(pred)) {
+				if (edge.IsEdgeEqualIgnoreDirection(other)) {
 					edge.Count = -2;
-					pred.Count = -2;
+					other.Count = -2;
 				}
 			}
 		}
@@ -445,7 +445,6 @@ public static class BooleanOperation
 				cp0 = cp.Copy();
 			}
 			dst.Add(new Edge(cp0, P1.Copy(), 0));
-			return;
 		}
 
 		public bool IsEdgeEqualIgnoreDirection(Edge other)

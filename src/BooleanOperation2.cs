@@ -41,12 +41,12 @@ namespace CadMath2D
 
         public static List<List<CadPoint>> DoBooleanOperation(IReadOnlyList<CadPoint> polygon0, IReadOnlyList<CadPoint> polygon1, Operation opType)
         {
-            var (edgesInTrue0, edgeInTrue1) = MakePolygonEdge(polygon0, polygon1);
+            var (edgesInTrue0, edgesInTrue1) = MakePolygonEdge(polygon0, polygon1);
             var edges = new List<Edge>();
             if (opType == Operation.Xor)
             {
                 edges.AddRange(edgesInTrue0);
-                edges.AddRange(edgeInTrue1);
+                edges.AddRange(edgesInTrue1);
                 return MakeXorPolygonList(edges);
             }
 
@@ -66,7 +66,7 @@ namespace CadMath2D
                 }
                 opType = Operation.And;
             }
-            edges.AddRange(edgeInTrue1);
+            edges.AddRange(edgesInTrue1);
 
             var rtn = new List<List<CadPoint>>();
             while (true)
@@ -157,9 +157,9 @@ namespace CadMath2D
         static List<List<CadPoint>> DoXorOperation(IReadOnlyList<CadPoint> polygon0, IReadOnlyList<CadPoint> polygon1)
         {
             var edges = new List<Edge>();
-            var (edgesInTrue0, edgeInTrue1) = MakePolygonEdge(polygon0, polygon1);
+            var (edgesInTrue0, edgesInTrue1) = MakePolygonEdge(polygon0, polygon1);
             edges.AddRange(edgesInTrue0);
-            edges.AddRange(edgeInTrue1);
+            edges.AddRange(edgesInTrue1);
             return MakeXorPolygonList(edges);
         }
 
@@ -280,8 +280,8 @@ namespace CadMath2D
             var d01 = new CadPoint(1d, 0d);
             while (true)
             {
-                var maxXanyPolyIndex = -1;
-                var maxXpointIndex = -1;
+                var maxXPolyIndex = -1;
+                var maxXPointIndex = -1;
                 var maxX = double.MinValue;
                 for (int i = 0; i < rightPolys.Count; i++)
                 {
@@ -292,12 +292,12 @@ namespace CadMath2D
                         if (maxX < rightPolys[i]![j].X)
                         {
                             maxX = rightPolys[i]![j].X;
-                            maxXpointIndex = j;
-                            maxXanyPolyIndex = i;
+                            maxXPointIndex = j;
+                            maxXPolyIndex = i;
                         }
                     }
                 }
-                if (maxXanyPolyIndex < 0)
+                if (maxXPolyIndex < 0)
                 {
                     for (int i = 0; i < leftPolys.Count; i++)
                     {
@@ -313,7 +313,7 @@ namespace CadMath2D
                 var mergeFlag = false;
                 for (int i = 0; i < leftPolys.Count; i++)
                 {
-                    var pointsPoly = rightPolys[maxXanyPolyIndex];
+                    var pointsPoly = rightPolys[maxXPolyIndex];
                     var lineLoopPoly = leftPolys[i];
                     if (lineLoopPoly == null || pointsPoly == null)
                     {
@@ -337,17 +337,11 @@ namespace CadMath2D
                     });
                     if (lineLoopPolyCrossPointIndex >= 0)
                     {
-                        var pointsPoly2 = pointsPoly;
-                        var lineLoopPoly2 = lineLoopPoly;
-
-                        ConnectPolylines(pointsPoly2, pointsPolyCrossPointIndex, lineLoopPoly2, lineLoopPolyCrossPointIndex, null);
-                        rightPolys[maxXanyPolyIndex] = null;
+                        ConnectPolylines(pointsPoly, pointsPolyCrossPointIndex, lineLoopPoly, lineLoopPolyCrossPointIndex, null);
+                        rightPolys[maxXPolyIndex] = null;
                         mergeFlag = true;
                         break;
                     }
-
-
-                    continue;
                 }
                 if (!mergeFlag)
                 {
@@ -358,23 +352,23 @@ namespace CadMath2D
                     var crossPoint = new CadPoint();
                     for (int j = 0; j < leftPolys.Count; j++)
                     {
-                        var pointsPoly = rightPolys[maxXanyPolyIndex];
+                        var pointsPoly = rightPolys[maxXPolyIndex];
                         if (pointsPoly == null)
                         {
                             continue;
                         }
-                        var normalizedPoint = pointsPoly[maxXpointIndex];
+                        var maxXPoint = pointsPoly[maxXPointIndex];
                         var lineLoopPoly = leftPolys[j];
                         if (lineLoopPoly == null)
                         {
                             continue;
                         }
-                        var lineLoopPoint = PolylineHelper.GetNearCrossPointOnSegment(lineLoopPoly, true, normalizedPoint, d01);
+                        var lineLoopPoint = PolylineHelper.GetNearCrossPointOnSegment(lineLoopPoly, true, maxXPoint, d01);
                         if (lineLoopPoint == null)
                         {
                             continue;
                         }
-                        var hypot = (lineLoopPoint.P - normalizedPoint).Hypot();
+                        var hypot = (lineLoopPoint.P - maxXPoint).Hypot();
                         if (hypot < minDist)
                         {
                             minDist = hypot;
@@ -385,15 +379,15 @@ namespace CadMath2D
                     }
                     if (minDistPolygonIndex < 0)
                     {
-                        var p = PolylineHelper.CreateNormalizedPolygon(rightPolys[maxXanyPolyIndex]!, true);
+                        var p = PolylineHelper.CreateNormalizedPolygon(rightPolys[maxXPolyIndex]!, true);
                         rtn.Add(p);
-                        rightPolys[maxXanyPolyIndex] = null;
+                        rightPolys[maxXPolyIndex] = null;
                         continue;
                     }
 
                     // 間を力技でつなぐ
-                    ConnectPolylines(rightPolys[maxXanyPolyIndex]!, maxXpointIndex, leftPolys[minDistPolygonIndex], minDistPointIndex, crossPoint);
-                    rightPolys[maxXanyPolyIndex] = null;
+                    ConnectPolylines(rightPolys[maxXPolyIndex]!, maxXPointIndex, leftPolys[minDistPolygonIndex], minDistPointIndex, crossPoint);
+                    rightPolys[maxXPolyIndex] = null;
                 }
             }
         }
@@ -508,7 +502,6 @@ namespace CadMath2D
                     {
                         return (p, false);
                     }
-                    continue;
                 }
             }
 
@@ -529,7 +522,6 @@ namespace CadMath2D
                     {
                         return (p, true);
                     }
-                    continue;
                 }
             }
 

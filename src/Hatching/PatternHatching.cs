@@ -92,13 +92,13 @@ namespace CadMath2D.Hatching
 
         private void CreateHatching(List<LineParameter> ret, CadPoint p0)
         {
-            var acrElems = new List<CadPoint>(); //線分の分割点のリスト
+            var splitPoints = new List<CadPoint>(); //線分の分割点のリスト
             foreach (var item in mPattern)
             {
-                acrElems.Clear();
+                splitPoints.Clear();
                 var p1 = item.P0 + p0;
                 var p2 = item.P1 + p0;
-                acrElems.Add(p1);
+                splitPoints.Add(p1);
                 foreach (var polygon in mPolygons)
                 {
                     var crossPoints = CrossPointHelper.GetLinePolylineCrossPoint(p1, p2, polygon, true); //交点
@@ -106,17 +106,17 @@ namespace CadMath2D.Hatching
                     {
                         if (p.Flag == CrossPointHelper.CrossPointFlag.OnLine1And2)
                         {
-                            acrElems.Add(p.P);
+                            splitPoints.Add(p.P);
                         }
                     }
                 }
-                acrElems.Sort(delegate (CadPoint a, CadPoint b) { return System.Math.Sign((a - p1).Hypot() - (b - p1).Hypot()); }); //始点からの距離で並び替え
-                acrElems.Add(p2);
-                for (var i = 0; i < acrElems.Count - 1; i++)
+                splitPoints.Sort(delegate (CadPoint a, CadPoint b) { return System.Math.Sign((a - p1).Hypot() - (b - p1).Hypot()); }); //始点からの距離で並び替え
+                splitPoints.Add(p2);
+                for (var i = 0; i < splitPoints.Count - 1; i++)
                 {
-                    if (CadPoint.PointEQ(acrElems[i], acrElems[i + 1])) { continue; }
+                    if (CadPoint.PointEQ(splitPoints[i], splitPoints[i + 1])) { continue; }
                     var mcnt = 0;
-                    var pc = (acrElems[i] + acrElems[i + 1]) * 0.5;
+                    var pc = (splitPoints[i] + splitPoints[i + 1]) * 0.5;
                     foreach (var polygon in mPolygons)
                     {
                         if (PolylineHelper.PointInPolygon(polygon, pc))
@@ -126,7 +126,7 @@ namespace CadMath2D.Hatching
                     }
                     if ((mcnt & 1) == 1)
                     {
-                        ret.Add(new LineParameter(acrElems[i], acrElems[i + 1]));
+                        ret.Add(new LineParameter(splitPoints[i], splitPoints[i + 1]));
                     }
                 }
             }
