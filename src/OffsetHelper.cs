@@ -5,7 +5,6 @@ namespace CadMath2D {
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using System.Runtime.CompilerServices;
 
 	/// <summary>
 	/// 曲線オフセットをおこなう機能

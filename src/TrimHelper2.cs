@@ -1,6 +1,5 @@
 using CadMath2D.Curves;
 using CadMath2D.Parameters;
-using System.Runtime.CompilerServices;
 
 namespace CadMath2D;
 
